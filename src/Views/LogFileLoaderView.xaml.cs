@@ -1,0 +1,23 @@
+using System.Windows;
+
+using Microsoft.WindowsAPICodePack.Shell;
+
+using SoldaNex.ViewModels;
+using UtilityCore;
+
+namespace SoldaNex.Views
+{
+    /// <summary>
+    /// Interaction logic for LogFileLoaderView.xaml
+    /// </summary>
+    public partial class LogFileLoaderView : Window
+    {
+        /// <summary>
+        /// A Window rather than a UserControl, and only its XAML is loaded here.
+        /// </summary>
+        public LogFileLoaderView()
+        {
+            InitializeComponent();
+        }
+    }
+}
