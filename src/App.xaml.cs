@@ -1,4 +1,3 @@
-using SoldaNex.Common;
 using System;
 using System.Reflection;
 using System.Windows;

@@ -73,7 +73,7 @@ namespace SoldaNex.ReportLogHelpers
                 OnGenerateReport = (ReportIssueViewModel sender) =>
                 {
                     // UserMessage is null if the user typed nothing.
-                    ReportLogGeneration.WriteData(dialogs, backupTime: backupTime, issueFeedback: sender.UserMessage);
+                    ReportLogGeneration.WriteData(dialogs, currentTime: backupTime, extraData: sender.UserMessage);
                     // GenerateReport calls Close again after this callback, so DialogClosing can
                     // be raised twice on this path.
                     sender.Close();

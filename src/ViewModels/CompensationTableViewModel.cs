@@ -611,7 +611,7 @@ namespace SoldaNex.ViewModels
 			PlotModel model = new()
 			{
 				PlotAreaBorderColor = white,
-				LegendTextColor = white,
+				Legends = { new OxyPlot.Legends.Legend { TextColor = white } },
 				Title = "Compensation Table",
 				TextColor = white
 			};

@@ -592,7 +592,7 @@ namespace SoldaNex.ViewModels
             PlotModel newPlotModel = new PlotModel
             {
                 PlotAreaBorderColor = color2,
-                LegendTextColor = color2,
+                Legends = { new OxyPlot.Legends.Legend { TextColor = color2 } },
                 Title = Resources.LimitPattern,
                 TextColor = color2
             };

@@ -1,8 +1,6 @@
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using SoldaNex.Commands;
-using SoldaNex.Helpers;
 using SoldaNex.Models;
 using SoldaNex.Properties;
 using System;
@@ -625,7 +623,7 @@ namespace SoldaNex.ViewModels
             var res = new PlotModel()
             {
                 PlotAreaBorderColor = traceColor,
-                LegendTextColor = traceColor,
+                Legends = { new OxyPlot.Legends.Legend { TextColor = traceColor } },
                 Title = TracesColumnHeading,
                 TextColor = traceColor
             };

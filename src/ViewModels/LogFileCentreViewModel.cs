@@ -263,7 +263,7 @@ namespace SoldaNex.ViewModels
 				plotTextColor = oxyBackGround;
 				plotBackgroundColor = oxyWhite;
 			}
-			PlotModel plotModel = new PlotModel { PlotAreaBorderColor = plotTextColor, LegendTextColor = plotTextColor, Title = CentreLevelColumnHeading, TextColor = plotTextColor };
+			PlotModel plotModel = new PlotModel { PlotAreaBorderColor = plotTextColor, Legends = { new OxyPlot.Legends.Legend { TextColor = plotTextColor } }, Title = CentreLevelColumnHeading, TextColor = plotTextColor };
 			// The axes are kept in fields, but each build makes new ones, so they refer to the
 			// most recently built plot.
 			oxyPlotLevelXAxis = new LinearAxis { Position = AxisPosition.Bottom, Title = Resources.GraphLevelLogNumTitle, TextColor = plotTextColor, TicklineColor = plotTextColor };
@@ -334,7 +334,7 @@ namespace SoldaNex.ViewModels
 
             // The mapping turns each reading into an X of log number and a Y of level; ItemsSource
             // has to hold LogCentre items or the cast throws.
-            LevelSeries.Mapping = item => new DataPoint(((LogCentre)item).LogNum, ((LogCentre)item).Level);
+            LevelSeries.Mapping = item => new OxyPlot.DataPoint(((LogCentre)item).LogNum, ((LogCentre)item).Level);
             plotModel.Series.Add(LevelSeries);
 
             return plotModel;

@@ -602,7 +602,7 @@ namespace SoldaNex.ViewModels
             Paragraph para = new()
             {
                 FontSize = 18,
-                FontWeight = FontWeights.Bold,
+                FontWeight = System.Windows.FontWeights.Bold,
             };
             para.Inlines.Add(new Run(Properties.Resources.LogPrintoutLogsTitle));
             section.Blocks.Add(para);

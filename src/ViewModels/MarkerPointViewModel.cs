@@ -1,6 +1,5 @@
 using SoldaNex.Models;
 using System.ComponentModel;
-using static UtilityCore.GenericUtils;
 using System.Collections.Generic;
 
 namespace SoldaNex.ViewModels

@@ -874,7 +874,7 @@ namespace SoldaNex.ViewModels
             var retval = new PlotModel
             {
                 PlotAreaBorderColor = foregroundColor,
-                LegendTextColor = foregroundColor,
+                Legends = { new OxyPlot.Legends.Legend { TextColor = foregroundColor } },
                 Title = "Scan",
                 TextColor = foregroundColor
             };

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using MVVMHelpers;
 using MvvmDialogs.ViewModels;
 using OxyPlot;
 using OxyPlot.Axes;
@@ -320,7 +319,7 @@ namespace SoldaNex.ViewModels
                     Text = headerText,
                     Foreground = Brushes.Black,
                     FontSize = 18,
-                    FontWeight = FontWeights.Bold,
+                    FontWeight = System.Windows.FontWeights.Bold,
                 };
                 briefSheet.Children.Add(briefSheetTitle);
             }
@@ -606,7 +605,7 @@ namespace SoldaNex.ViewModels
                 var briefSheetTitle = new Paragraph();
                 briefSheetTitle.Inlines.Add(new Run(title));
                 briefSheetTitle.FontSize = 24;
-                briefSheetTitle.FontWeight = FontWeights.Bold;
+                briefSheetTitle.FontWeight = System.Windows.FontWeights.Bold;
                 briefSheet.Blocks.Add(briefSheetTitle);
                 fd.Blocks.Add(briefSheet);
             }

@@ -869,7 +869,7 @@ namespace SoldaNex.ViewModels
             var points_title = new Paragraph
             {
                 FontSize = 18,
-                FontWeight = FontWeights.Bold,
+                FontWeight = System.Windows.FontWeights.Bold,
             };
             points_title.Inlines.Add(new Run(Resources.TracePrintoutPointsTitle));
             points.Blocks.Add(points_title);
@@ -906,7 +906,7 @@ namespace SoldaNex.ViewModels
             var model = new PlotModel
             {
                 PlotAreaBorderColor = foreColour,
-                LegendTextColor = foreColour,
+                Legends = { new OxyPlot.Legends.Legend { TextColor = foreColour } },
                 Title = "Trace",
                 TextColor = foreColour
             };

@@ -25,6 +25,7 @@ namespace SoldaNex.ViewModels
         {
             get { return ""; }     
         }
+        public string Error => "";
         internal bool ValidItem(string propertyName, ref List<string> errorMessages, string path)
         {
             bool v = true;

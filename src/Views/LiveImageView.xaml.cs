@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Microsoft.WindowsAPICodePack.Shell;
 
-using UtilityCore;
 using Microsoft.Win32;
 
 namespace SoldaNex.Views

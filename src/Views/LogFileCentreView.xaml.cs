@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.Win32;
 
 namespace SoldaNex.Views

@@ -1,9 +1,7 @@
 using System.Windows;
 
-using Microsoft.WindowsAPICodePack.Shell;
 
 using SoldaNex.ViewModels;
-using UtilityCore;
 
 namespace SoldaNex.Views
 {

@@ -2,11 +2,9 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Microsoft.WindowsAPICodePack.Shell;
 
 using SoldaNex.ViewModels;
 using MenuItem = SoldaNex.Views.MenuItemWithInt;
-using UtilityCore;
 using Microsoft.Win32;
 
 namespace SoldaNex.Views
