@@ -1,0 +1,10 @@
+namespace SoldaNex.Models;
+
+/// <summary>
+/// Resolution bandwidth codes of a 2703/1303 settings file.
+/// </summary>
+public enum CinterionRBW
+{
+    Hz39,
+    kHz3
+}
