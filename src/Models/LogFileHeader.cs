@@ -8,9 +8,7 @@ using System.Windows.Documents;
 using System.Xml.Serialization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using MVVMHelper;
 using SoldaNex.ViewModels;
-using Util;
 
 
 namespace SoldaNex.Models
