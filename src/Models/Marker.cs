@@ -7,6 +7,12 @@ namespace SoldaNex.Models
     public class Marker : Frequency
     {
         /// <summary>Initializes a new instance of the <see cref="Marker"/> class.</summary>
+        /// <remarks>Only for serialization.</remarks>
+        public Marker()
+        {
+        }
+
+        /// <summary>Initializes a new instance of the <see cref="Marker"/> class.</summary>
         /// <param name="value">The frequency.</param>
         /// <param name="units">The units.</param>
         /// <param name="isFixed">True if the frequency may not be moved.</param>
