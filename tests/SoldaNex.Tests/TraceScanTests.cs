@@ -20,7 +20,7 @@ namespace SoldaNex.Tests
             Directory.Delete(folder, true);
         }
 
-        // A trace file as the instrument writes it: header lines, then one "frequency,level" row per point.
+        // A trace file: header lines, then one "frequency,level" row per point.
         private const string TraceHeader =
             "Model Type: WELRATIX2703,\r\n" +
             "File Version Number...:   1.00,\r\n" +
