@@ -398,6 +398,7 @@ namespace SoldaNex.Models
             // Filename must be set already; a new marker that has never been saved needs SaveAs
             // instead.
             File.WriteAllText(Filename, BuildfileCSV());
+            foreach (MarkerPoint point in DataPoints) point.New = point.HasChanged = point.Frequency.HasChanged = false;
             HasChanged = false;
         }
 
@@ -409,6 +410,7 @@ namespace SoldaNex.Models
         {
             File.WriteAllText(filename, BuildfileCSV());
             Filename = filename;
+            foreach (MarkerPoint point in DataPoints) point.New = point.HasChanged = point.Frequency.HasChanged = false;
             HasChanged = false;
             New = false;
         }

@@ -407,6 +407,7 @@ namespace SoldaNex.Models
         public void Save()
         {
             File.WriteAllText(Filename, BuildfileCSV());
+            foreach (DataPoint point in DataPoints) point.New = point.HasChanged = point.Frequency.HasChanged = point.Level.HasChanged = false;
             HasChanged = false;
         }
 
@@ -418,6 +419,7 @@ namespace SoldaNex.Models
         {
             File.WriteAllText(filename, BuildfileCSV());
             Filename = filename;
+            foreach (DataPoint point in DataPoints) point.New = point.HasChanged = point.Frequency.HasChanged = point.Level.HasChanged = false;
             HasChanged = false;
             New = false;
         }
