@@ -166,7 +166,7 @@ namespace SoldaNex.Models
         /// </summary>
         [XmlIgnore]
         [JsonIgnore]
-        public string Limits => string.Format(CultureInfo.CurrentCulture, "{0} - {1} {2}", minimum, maximum, Units);
+        public string Limits => string.Format(CultureInfo.CurrentCulture, "{0} to {1} {2}", minimum, maximum, Units);
 
         #endregion Properties
 
