@@ -16,7 +16,7 @@ namespace SoldaNex.Models
             OxyColors.Orange,
             OxyColors.DodgerBlue,
             OxyColors.Red,
-            OxyColors.White,
+            OxyColors.Chocolate,
             OxyColors.Violet,
             OxyColors.Gold
         };
