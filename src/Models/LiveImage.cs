@@ -1,7 +1,6 @@
 using System;
 using System.Buffers.Binary;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using System.Windows;
@@ -319,7 +318,7 @@ namespace SoldaNex.Models
 
             if(logging)
             {
-                Trace.WriteLine($"Live image: {type}");
+                System.Diagnostics.Trace.WriteLine($"Live image: {type}");
             }
 
             switch(type)
