@@ -80,10 +80,12 @@ namespace SoldaNex.Tests
 
             Assert.Equal("0100.0000,-030.0\r\n0200.0000,-030.0\r\n0300.0000,-030.0\r\n", File.ReadAllText(filename));
             Assert.Equal(filename, pattern.Filename);
-            Assert.False(pattern.New);
+            Assert.False(pattern.Changed());
 
             pattern.DataPoints[1].Level.Value = 12.5;
+            Assert.True(pattern.Changed());
             pattern.Save();
+            Assert.False(pattern.Changed());
 
             var reread = LimitPattern.LoadFromString(File.ReadAllText(filename), filename, LevelUnits.dBm, false, false);
             Assert.Equal(new double[] { -30, 12.5, -30 }, reread.DataPoints.Select(p => p.Level.Value));
