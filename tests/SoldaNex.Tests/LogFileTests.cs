@@ -73,6 +73,9 @@ namespace SoldaNex.Tests
             Assert.Equal(-64.5, log.MinTrace.Level.Value);
             Assert.Contains("-60.5", log.MaxTraceLabel);
             Assert.Equal("memo text", log.Memo);
+            // The printout's items skip what the header lacks (no centre or span lines here).
+            Assert.Contains(log.HeaderItems, item => item.Name == "Log Type" && item.Value == "Full Trace");
+            Assert.DoesNotContain(log.HeaderItems, item => item.Name == "Centre");
 
             // Only the first sweep starts selected; selecting another tells the view to replot.
             Assert.Same(log.Traces[0], log.SelectedTrace);
