@@ -175,7 +175,7 @@ namespace SoldaNex.Models
 
         private void SendTouch(string command, int x, int y)
         {
-            if(connection.IsOpen)
+            if (connection.IsOpen)
             {
                 connection.Write($"{command} {x},{y}\r");
             }
@@ -189,7 +189,7 @@ namespace SoldaNex.Models
         /// </summary>
         private void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            if(!connection.Open())
+            if (!connection.Open())
             {
                 worker.ReportProgress((int)WorkerMessageType.ComsError, Resources.LiveImageOpenError);
                 return;
@@ -202,9 +202,9 @@ namespace SoldaNex.Models
                 connection.Write(StartCommand);
                 worker.ReportProgress((int)WorkerMessageType.ResetComs);
 
-                if(ReadFrames())
+                if (ReadFrames())
                 {
-                    if(worker.CancellationPending)
+                    if (worker.CancellationPending)
                     {
                         connection.Write(StopCommand);
                     }
@@ -214,7 +214,7 @@ namespace SoldaNex.Models
                     }
                 }
             }
-            catch(Exception ex)
+            catch (Exception ex)
             {
                 worker.ReportProgress((int)WorkerMessageType.ComsError, ex.Message);
             }
@@ -232,11 +232,11 @@ namespace SoldaNex.Models
             byte[] buffer = new byte[4];
             int position = 0;
 
-            while(!worker.CancellationPending && connection.IsOpen)
+            while (!worker.CancellationPending && connection.IsOpen)
             {
                 int available = connection.BytesToRead;
 
-                if(available == 0)
+                if (available == 0)
                 {
                     Thread.Sleep(10);
                     continue;
@@ -244,9 +244,9 @@ namespace SoldaNex.Models
 
                 position += connection.Read(buffer, position, Math.Min(available, buffer.Length - position));
 
-                if(position < buffer.Length)
+                if (position < buffer.Length)
                 {
-                    if(state == LiveReadState.ByteData && buffer[0] == (byte)WorkerMessageType.PixelData)
+                    if (state == LiveReadState.ByteData && buffer[0] == (byte)WorkerMessageType.PixelData)
                     {
                         worker.ReportProgress((int)WorkerMessageType.Progress, position * 100 / buffer.Length);
                     }
@@ -256,14 +256,14 @@ namespace SoldaNex.Models
 
                 position = 0;
 
-                if(state == LiveReadState.ByteCount)
+                if (state == LiveReadState.ByteCount)
                 {
                     buffer = new byte[BinaryPrimitives.ReadInt32LittleEndian(buffer)];
                     state = LiveReadState.ByteData;
                 }
                 else
                 {
-                    if(!HandleFrame(buffer))
+                    if (!HandleFrame(buffer))
                     {
                         return false;
                     }
@@ -282,14 +282,14 @@ namespace SoldaNex.Models
         /// <returns>False if the instrument is not a known product.</returns>
         private bool HandleFrame(byte[] frame)
         {
-            switch((WorkerMessageType)frame[0])
+            switch ((WorkerMessageType)frame[0])
             {
                 case WorkerMessageType.SerialNumber:
                     {
                         // "<product>,<serial number>"
                         string[] id = Encoding.ASCII.GetString(frame, 1, frame.Length - 1).Split(',');
 
-                        if(!Enum.IsDefined(typeof(Product), id[0]) || id[0] == nameof(Product.Other))
+                        if (!Enum.IsDefined(typeof(Product), id[0]) || id[0] == nameof(Product.Other))
                         {
                             worker.ReportProgress((int)WorkerMessageType.InvalidInstrument);
                             return false;
@@ -316,12 +316,12 @@ namespace SoldaNex.Models
         {
             WorkerMessageType type = (WorkerMessageType)e.ProgressPercentage;
 
-            if(logging)
+            if (logging)
             {
                 System.Diagnostics.Trace.WriteLine($"Live image: {type}");
             }
 
-            switch(type)
+            switch (type)
             {
                 case WorkerMessageType.ResetComs:
                     {

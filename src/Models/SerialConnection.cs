@@ -87,7 +87,7 @@ namespace SoldaNex.Models
             {
                 port.Open();
             }
-            catch(Exception)
+            catch (Exception)
             {
                 return false;
             }

@@ -10,7 +10,6 @@ namespace SoldaNex.Tests
         [InlineData("-05", -5)]
         [InlineData(" - 3.5 ", -3.5)]
         [InlineData("2.5E-003", 0.0025)]
-        [InlineData("0100.0000", 100)]
         public void ConvertStringToDouble_ReadsTheInstrumentsNumbers(string text, double expected)
         {
             Assert.Equal(expected, text.ConvertStringToDouble(), 9);

@@ -36,7 +36,7 @@ namespace SoldaNex.Tests
 
             public int Read(byte[] buffer, int offset, int count)
             {
-                if(readError != null)
+                if (readError != null)
                 {
                     throw readError;
                 }
@@ -79,7 +79,7 @@ namespace SoldaNex.Tests
             using ManualResetEventSlim serial = new ManualResetEventSlim();
             live.PropertyChanged += (sender, e) =>
             {
-                if(e.PropertyName == nameof(LiveImage.SerialNumber))
+                if (e.PropertyName == nameof(LiveImage.SerialNumber))
                 {
                     serial.Set();
                 }
