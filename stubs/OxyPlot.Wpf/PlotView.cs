@@ -80,6 +80,14 @@ namespace OxyPlot.Wpf
         /// </summary>
         public void InvalidatePlot(bool updateData = true)
         {
+            // Models may be changed from other threads; the update and the drawing happen on the
+            // control's thread, where Model can be read.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => InvalidatePlot(updateData)));
+                return;
+            }
+
             PlotModel model = Model;
             if (model is not null)
             {
@@ -88,15 +96,7 @@ namespace OxyPlot.Wpf
                     ((IPlotModel)model).Update(updateData);
                 }
             }
-            // Models may be changed from other threads; drawing happens on the control's thread.
-            if (Dispatcher.CheckAccess())
-            {
-                InvalidateVisual();
-            }
-            else
-            {
-                Dispatcher.BeginInvoke(new Action(InvalidateVisual));
-            }
+            InvalidateVisual();
         }
 
         /// <summary>
