@@ -26,7 +26,6 @@ namespace SoldaNex.Presenters
                 RestoreDirectory = vm.RestoreDirectory,
                 Title = vm.Title,
                 ValidateNames = vm.ValidateNames,
-                CheckFileExists = vm.CheckFileExists,
             };
 
             var result = saveFileDialog.ShowDialog();

@@ -178,8 +178,7 @@ namespace SoldaNex.ViewModels
             SaveFileDialogViewModel saveFileDialog = new()
             {
                 Title = SaveAsTitle,
-                Filter = SaveFileFilterPattern,
-                CheckFileExists = true
+                Filter = SaveFileFilterPattern
             };
             if (saveFileDialog.Show(Dialogs))
             {
