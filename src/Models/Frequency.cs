@@ -114,27 +114,15 @@ namespace SoldaNex.Models
             get => stringValue;
             set
             {
-                if (string.IsNullOrWhiteSpace(value))
+                errorMessage = EntryError(value, minimum, maximum, out double number);
+                if (errorMessage == "")
                 {
-                    stringValue = value;
-                    valueIsValid = false;
-                    errorMessage = Properties.Resources.ErrorMessageNoNumberFound;
-                }
-                else if (!double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double number))
-                {
-                    stringValue = value;
-                    valueIsValid = false;
-                    errorMessage = Properties.Resources.ErrorMessageInvalidNumber;
-                }
-                else if (number < minimum || number > maximum)
-                {
-                    stringValue = value;
-                    valueIsValid = false;
-                    errorMessage = Properties.Resources.ErrorMessageOutOfRange;
+                    Value = number;
                 }
                 else
                 {
-                    Value = number;
+                    stringValue = value;
+                    valueIsValid = false;
                 }
                 OnPropertyChanged(nameof(StringValue));
             }
@@ -195,6 +183,24 @@ namespace SoldaNex.Models
         public static Frequency LoadFromText(string text, Hertz units, bool isFixed, bool isNew, double min, double max)
         {
             return new Frequency(text.Replace(units.ToString(), "").ConvertStringToDouble(), units, isFixed, isNew, min, max);
+        }
+
+        /// <summary>
+        /// Checks a grid entry against the range; Level uses it too.
+        /// </summary>
+        /// <returns>The error message, empty when the entry is a number within the range.</returns>
+        internal static string EntryError(string entry, double min, double max, out double number)
+        {
+            number = 0;
+            if (string.IsNullOrWhiteSpace(entry))
+            {
+                return Properties.Resources.ErrorMessageNoNumberFound;
+            }
+            if (!double.TryParse(entry, NumberStyles.Float, CultureInfo.CurrentCulture, out number))
+            {
+                return Properties.Resources.ErrorMessageInvalidNumber;
+            }
+            return number < min || number > max ? Properties.Resources.ErrorMessageOutOfRange : "";
         }
 
         /// <summary>

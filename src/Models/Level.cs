@@ -97,27 +97,15 @@ namespace SoldaNex.Models
             get => stringValue;
             set
             {
-                if (string.IsNullOrWhiteSpace(value))
+                errorMessage = Frequency.EntryError(value, minimum, maximum, out double number);
+                if (errorMessage == "")
                 {
-                    stringValue = value;
-                    valueIsValid = false;
-                    errorMessage = Properties.Resources.ErrorMessageNoNumberFound;
-                }
-                else if (!double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double number))
-                {
-                    stringValue = value;
-                    valueIsValid = false;
-                    errorMessage = Properties.Resources.ErrorMessageInvalidNumber;
-                }
-                else if (number < minimum || number > maximum)
-                {
-                    stringValue = value;
-                    valueIsValid = false;
-                    errorMessage = Properties.Resources.ErrorMessageOutOfRange;
+                    Value = number;
                 }
                 else
                 {
-                    Value = number;
+                    stringValue = value;
+                    valueIsValid = false;
                 }
                 OnPropertyChanged(nameof(StringValue));
             }
