@@ -81,8 +81,12 @@ namespace SoldaNex.Models
                     points.PropertyChanged += MarkerPoint_PropertyChanged;
 
             if (e.OldItems != null)
+            {
                 foreach (MarkerPoint points in e.OldItems)
                     points.PropertyChanged -= MarkerPoint_PropertyChanged;
+                // A removed point leaves nothing to flag it, so the removal itself marks the change.
+                HasChanged = true;
+            }
         }
 
         internal void MarkerPoint_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -201,10 +205,10 @@ namespace SoldaNex.Models
 
                         if (dataPoints.Length >= 1)
                         {
-                            // Only the first column is parsed, using the current culture, and the
-                            // level column is ignored. An unparsable value throws a
-                            // FormatException.
-                            double pointFrequency = Convert.ToDouble(dataPoints[0]);
+                            // Only the first column is parsed, with the invariant culture it is
+                            // written in, and the level column is ignored. An unparsable value
+                            // throws a FormatException.
+                            double pointFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
 
                             if (!import)
                             {
@@ -275,26 +279,15 @@ namespace SoldaNex.Models
                 // Set all frequencyList, to our class.
                 for (int i = 0; i < channelMarker.Points; ++i)
                 {
-                    // StopFrequency is set only at index Count-2. On an import this is the
-                    // second-last entry, which leaves the final point without a stop frequency.
                     if (i == 0)
                     {
                         channelMarker.StartFrequency = new Frequency(frequencyList[i], unitsSelected, false, false, channelMarker.Limits.MinFrequency, channelMarker.Limits.MaxFrequency);
+                    }
 
-                        // Build a start point.
-                        channelMarker.DataPoints.Add(new MarkerPoint(new Frequency(frequencyList[i], unitsSelected, false, false, channelMarker.Limits.MinFrequency, channelMarker.Limits.MaxFrequency), channelMarker.Limits, false));
-                    }
-                    else if (i == frequencyList.Count - 2)
-                    {
-                        channelMarker.StopFrequency = new Frequency(frequencyList[i], unitsSelected, false, false, channelMarker.Limits.MinFrequency, channelMarker.Limits.MaxFrequency);
+                    // Every point loaded is taken as the stop frequency, so it ends as the last one.
+                    channelMarker.StopFrequency = new Frequency(frequencyList[i], unitsSelected, false, false, channelMarker.Limits.MinFrequency, channelMarker.Limits.MaxFrequency);
 
-                        // Build the end point.
-                        channelMarker.DataPoints.Add(new MarkerPoint(new Frequency(frequencyList[i], unitsSelected, false, false, channelMarker.Limits.MinFrequency, channelMarker.Limits.MaxFrequency), channelMarker.Limits, false));
-                    }
-                    else
-                    {
-                        channelMarker.DataPoints.Add(new MarkerPoint(new Frequency(frequencyList[i], unitsSelected, false, false, channelMarker.Limits.MinFrequency, channelMarker.Limits.MaxFrequency), channelMarker.Limits, false));
-                    }
+                    channelMarker.DataPoints.Add(new MarkerPoint(new Frequency(frequencyList[i], unitsSelected, false, false, channelMarker.Limits.MinFrequency, channelMarker.Limits.MaxFrequency), channelMarker.Limits, false));
 
                     // Loading stops at MaxPoints, which is 49, and any later frequencies are
                     // ignored.

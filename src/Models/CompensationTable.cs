@@ -68,8 +68,12 @@ namespace SoldaNex.Models
                     points.PropertyChanged += DataPoint_PropertyChanged;
 
             if (e.OldItems != null)
+            {
                 foreach (DataPoint points in e.OldItems)
                     points.PropertyChanged -= DataPoint_PropertyChanged;
+                // A removed point leaves nothing to flag it, so the removal itself marks the change.
+                HasChanged = true;
+            }
         }
 
         internal void DataPoint_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -246,8 +250,8 @@ namespace SoldaNex.Models
         public static CompensationTable LoadFromString(string fileString, string filename, bool import)
         {
 
-            // Loads a table from lines of the form frequency,level, parsed with the current
-            // culture. A line with fewer than two columns throws, and this includes a blank line
+            // Loads a table from lines of the form frequency,level, parsed with the invariant
+            // culture they are written in. A line with fewer than two columns throws, and this includes a blank line
             // inside the text.
             CompensationTable compensationTable = new CompensationTable();
             compensationTable.Filename = filename;
@@ -270,8 +274,8 @@ namespace SoldaNex.Models
                     //  Should always be 2 points now that we removed the unecessary 1 from channel makers.
                     if (dataPoints.Length > 1)
                     {
-                        double lineFrequency = Convert.ToDouble(dataPoints[0]);
-                        double lineLevel = Convert.ToDouble(dataPoints[1]);
+                        double lineFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
+                        double lineLevel = Convert.ToDouble(dataPoints[1], CultureInfo.InvariantCulture);
 
                         if (import)
                         {

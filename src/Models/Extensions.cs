@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SoldaNex.Models 
 {
@@ -22,8 +23,9 @@ namespace SoldaNex.Models
         public static double ConvertStringToDouble(this string double_string)
         {
             // Spaces and leading zeros in signs and exponents are removed before parsing, e.g.
-            // "1.5E+003" becomes "1.5E3" and "-05" becomes "-5". Parsing uses the current culture.
-            return Convert.ToDouble(double_string.Trim().Replace(" ", "").Replace("-0", "-").Replace("+00", "").Replace("+0", ""));
+            // "1.5E+003" becomes "1.5E3" and "-05" becomes "-5". Parsing uses the invariant
+            // culture that files are written in.
+            return Convert.ToDouble(double_string.Trim().Replace(" ", "").Replace("-0", "-").Replace("+00", "").Replace("+0", ""), CultureInfo.InvariantCulture);
         }
     }
 }

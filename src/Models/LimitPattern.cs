@@ -75,8 +75,12 @@ namespace SoldaNex.Models
                     points.PropertyChanged += DataPoint_PropertyChanged;
 
             if (e.OldItems != null)
+            {
                 foreach (DataPoint points in e.OldItems)
                     points.PropertyChanged -= DataPoint_PropertyChanged;
+                // A removed point leaves nothing to flag it, so the removal itself marks the change.
+                HasChanged = true;
+            }
         }
 
         internal void DataPoint_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -970,6 +970,8 @@ namespace SoldaNex.Models
 								logFileHeader.AttenuatorVal = -40;
 					        }
 				        }
+				        // The writer records the attenuator as on with a 0 step (0dBm / 107dBuV).
+				        logFileHeader.LogInternalAttenuator = logFileHeader.AttenuatorVal == 0;
 			        }
 
 			        if (lineString.Contains("Demodulation:"))
@@ -1227,7 +1229,7 @@ namespace SoldaNex.Models
 			        if (lineString.Contains("Limit2 Offset:"))
 			        {
 				        logFileHeader.Limit2 = new LimitPattern();
-				        ((LimitPattern)logFileHeader.Limit2).Offset=Convert.ToDouble(tmpSub);
+				        ((LimitPattern)logFileHeader.Limit2).Offset=Convert.ToDouble(tmpSub, CultureInfo.InvariantCulture);
 
 			        }
 
@@ -1361,7 +1363,7 @@ namespace SoldaNex.Models
 						        lineString = headerLines[i].Trim();
 						        fields = lineString.Split(',');
 						        logFileHeader.CompensationTable.DataPoints.Add(new DataPoint(
-							        new Frequency(Convert.ToDouble(fields[0]), hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency), new Level(
+							        new Frequency(Convert.ToDouble(fields[0], CultureInfo.InvariantCulture), hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency), new Level(
 								        fields[1].ConvertStringToDouble(),
 								        logFileHeader.CompensationTable.LevelUnits,
 								        false, 0d, (logFileHeader.Limits.MinLevel), (logFileHeader.Limits.MaxLevel)), new CompensationTableLimits(),false));

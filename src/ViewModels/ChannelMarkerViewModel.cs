@@ -535,9 +535,9 @@ namespace SoldaNex.ViewModels
         {
             if (CanPasteRow)
             {
-                // Cloned again so repeated pastes yield separate rows. Only Points is replaced,
-                // not channelMarker.DataPoints.
-                this.Points[SelectedRow] = copiedRow.Clone();
+                // The copied frequency is set on the selected row, so the marker's own point
+                // changes with it.
+                this.Points[SelectedRow].Frequency = copiedRow.Frequency;
             }
         }
 

@@ -2,6 +2,7 @@
 // SoldaNex model derives from. Only the members the program calls are here.
 using System.ComponentModel;
 using System.IO;
+using System.Text;
 using System.Text.Json;
 using System.Xml.Serialization;
 
@@ -64,9 +65,17 @@ namespace MVVMHelperCore
         protected static string SerializeToXml(object value)
         {
             XmlSerializer serializer = new XmlSerializer(value.GetType());
-            using StringWriter writer = new StringWriter();
+            using StringWriter writer = new Utf8StringWriter();
             serializer.Serialize(writer, value);
             return writer.ToString();
+        }
+
+        /// <summary>
+        /// Declares UTF-8 in the XML, the encoding File.WriteAllText writes the text in.
+        /// </summary>
+        private sealed class Utf8StringWriter : StringWriter
+        {
+            public override Encoding Encoding => Encoding.UTF8;
         }
 
         /// <summary>

@@ -81,6 +81,18 @@ namespace SoldaNex.Tests
         }
 
         [Theory]
+        [InlineData("0001.0000,-146.0\r\n0100.0000,-146.0\r\n0100.0000,+192.0\r\n6000.0000,+060.0\r\n", false, 100)]
+        [InlineData("100\n300", true, 300)]
+        [InlineData("100", true, 100)]
+        public void Load_StopFrequencyIsTheLastMarker(string text, bool import, double stop)
+        {
+            ChannelMarker marker = ChannelMarker.LoadFromString(text, "$stop.csv", import);
+
+            Assert.Equal(stop, marker.StopFrequency.Value);
+            Assert.False(marker.Changed());
+        }
+
+        [Theory]
         [InlineData("0002.0000,-146.0\r\n0100.0000,-146.0\r\n0100.0000,+192.0\r\n6000.0000,+060.0\r\n", false, nameof(Resources.ErrorInvalidChannelMarkerFile))]
         [InlineData("0001.0000,-146.0\r\n0100.0000,-146.0\r\n0150.0000,+192.0\r\n6000.0000,+060.0\r\n", false, nameof(Resources.ErrorInvalidChannelMarkerFile))]
         [InlineData("100\n6001", true, nameof(Resources.ErrorFrequencyOutOfRange))]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -102,9 +103,10 @@ namespace SoldaNex.Tests
             Assert.False(table.Export(Path.Combine(folder, "Cable.txt")));
             Assert.False(File.Exists(Path.Combine(folder, "Cable.txt")));
 
-            using (StreamReader reader = new StreamReader(xmlFile))
+            Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", File.ReadAllText(xmlFile));
+            using (FileStream stream = File.OpenRead(xmlFile))
             {
-                CompensationTable fromXml = (CompensationTable)new XmlSerializer(typeof(CompensationTable)).Deserialize(reader);
+                CompensationTable fromXml = (CompensationTable)new XmlSerializer(typeof(CompensationTable)).Deserialize(stream);
                 Assert.Equal(new double[] { 100, 200, 300 }, Frequencies(fromXml));
                 Assert.Equal(new double[] { -3, -3, -3 }, Levels(fromXml));
             }
@@ -157,6 +159,50 @@ namespace SoldaNex.Tests
             table.Save();
             Assert.False(table.Changed());
             Assert.Equal("0010.0000,+001.0\r\n0015.0000,+001.0\r\n0020.0000,+005.0\r\n", File.ReadAllText(filename));
+        }
+
+        [Fact]
+        public void Changed_FollowsADeletedRowInEachEditor()
+        {
+            CompensationTable table = CompensationTable.LoadFromString("10,1\n20,2\n30,3", "delete.cmp", false);
+            LimitPattern pattern = LimitPattern.LoadFromString("10,1\n20,2\n30,3", "delete.csv", LevelUnits.dBm, false, false);
+            ChannelMarker marker = ChannelMarker.LoadFromString("1,-146\n10,-146\n10,192\n20,60\n20,-278\n6000,-146", "$delete.csv", false);
+            table.SortPoints();
+            pattern.SortPoints();
+            Assert.False(table.Changed() || pattern.Changed() || marker.Changed());
+
+            table.DataPoints.RemoveAt(1);
+            pattern.DataPoints.RemoveAt(1);
+            marker.DataPoints.RemoveAt(1);
+
+            Assert.True(table.Changed());
+            Assert.True(pattern.Changed());
+            Assert.True(marker.Changed());
+            table.SaveAs(Path.Combine(folder, "delete.cmp"));
+            Assert.False(table.Changed());
+        }
+
+        [Fact]
+        public void Open_ReadsTheInvariantNumbersOnADecimalCommaPC()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                CompensationTable table = CompensationTable.LoadFromString("0100.0000,-003.5\r\n0200.0000,+001.0\r\n", "de.cmp", false);
+                ChannelMarker marker = ChannelMarker.LoadFromString("0001.0000,-146.0\r\n0100.5000,-146.0\r\n0100.5000,+192.0\r\n6000.0000,+060.0\r\n", "$de.csv", false);
+                LogFileHeader header = LogFileHeader.LoadFromFile("##ST\r\nStart Frequency: 0100.5000 MHz,\r\nStop Frequency: 0200.0000 MHz,\r\nLimit2 Offset: 2.5,\r\n##EN\r\n", "LOG1.CSV");
+
+                Assert.Equal(new double[] { 100, 200 }, Frequencies(table));
+                Assert.Equal(new double[] { -3.5, 1 }, Levels(table));
+                Assert.Equal(100.5, marker.DataPoints.Single().Frequency.Value);
+                Assert.Equal(100.5, header.StartFrequency.Value);
+                Assert.Equal(2.5, ((LimitPattern)header.Limit2).Offset);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -143,6 +143,27 @@ namespace SoldaNex.Tests
             Assert.Equal(235.5, trace.Header.CentreFrequency.Value);
         }
 
+        [Fact]
+        public void LogTrace_AsNewTrace_KeepsTheAttenuatorsRef()
+        {
+            string log = "##ST\r\n" +
+                         "Product: WELRATIX2703,\r\n" +
+                         "Start Frequency: 0100.0000 MHz,\r\n" +
+                         "Stop Frequency: 0371.0000 MHz,\r\n" +
+                         "Reference Level:     0dBm,\r\n" +
+                         "Internal Attenuator: On,\r\n" +
+                         "##EN\r\n";
+            LogFileHeader header = LogFileHeader.LoadFromFile(log, "LOG1.CSV");
+
+            Trace trace = Trace.LoadFromString(header.BuildTraceFileHeader() + TracePoints, "Reference", "", "", true);
+
+            Assert.Equal("0.0 dBm", header.ReferenceLevelHeader.Value);
+            Assert.Equal("0.0 dBm", trace.Header.ReferenceLevelHeader.Value);
+            // An Internal Attenuator line after the Reference Level line decides.
+            LogFileHeader off = LogFileHeader.LoadFromFile(log.Replace("On,", "Off,"), "LOG2.CSV");
+            Assert.Equal("-20.0 dBm", off.ReferenceLevelHeader.Value);
+        }
+
         [Theory]
         [InlineData("100,-80.5\r\n150,-40.25\r\n")]
         [InlineData("Model Type: WELRATIX2703,\r\nStart Frequency: 0100.0000 MHz,\r\n100,-80.5\r\n")]
