@@ -613,7 +613,8 @@ namespace SoldaNex.ViewModels
 				PlotAreaBorderColor = white,
 				Legends = { new OxyPlot.Legends.Legend { TextColor = white } },
 				Title = "Compensation Table",
-				TextColor = white
+				TextColor = white,
+				Background = dark
 			};
 
 			model.Axes.Add(oxyPlotYAxis);

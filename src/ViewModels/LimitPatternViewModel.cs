@@ -594,7 +594,8 @@ namespace SoldaNex.ViewModels
                 PlotAreaBorderColor = color2,
                 Legends = { new OxyPlot.Legends.Legend { TextColor = color2 } },
                 Title = Resources.LimitPattern,
-                TextColor = color2
+                TextColor = color2,
+                Background = color3
             };
 
             double start = LimitPattern.StartFrequency.Value;

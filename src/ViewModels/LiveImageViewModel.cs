@@ -310,6 +310,12 @@ namespace SoldaNex.ViewModels
         /// </summary>
         public override void MouseUp()
         {
+            // Until the first screen arrives there is no pixel to map the click to.
+            if(Image == null)
+            {
+                return;
+            }
+
             //calculate X and Y position to send
             int scaledX = (int)((((BitmapSource)Image).PixelWidth / ActualWidth) * MouseX);
             int scaledY = (int)((((BitmapSource)Image).PixelHeight / ActualHeight) * MouseY);
@@ -323,6 +329,12 @@ namespace SoldaNex.ViewModels
         /// </summary>
         public override void MouseDown()
         {
+            // Until the first screen arrives there is no pixel to map the click to.
+            if(Image == null)
+            {
+                return;
+            }
+
             //calculate X and Y position to send
             int scaledX = (int)((((BitmapSource)Image).PixelWidth / ActualWidth) * MouseX);
             int scaledY = (int)((((BitmapSource)Image).PixelHeight / ActualHeight) * MouseY);

@@ -610,6 +610,8 @@ namespace SoldaNex.ViewModels
 
         internal PlotModel BuildPlotModelTraces(LogFileHeader header, bool print)
         {
+            // A print copy hands the series and axis fields back to the screen chart at the end.
+            var screenFields = (oxyPlotXAxis, oxyPlotYAxis, refSeries, viewSeries, limit1Series, limit2Series, customLimitSeries);
             OxyColor traceColor = oxyWhite;
             OxyColor bgColor = oxyBackGround;
             // A printed chart swaps the colours: dark traces on a white background instead of
@@ -816,6 +818,10 @@ namespace SoldaNex.ViewModels
             res.MouseMove += OxyPlot_MouseMove;
             res.MouseUp += OxyPlot_MouseUp;
 
+            if (print)
+            {
+                (oxyPlotXAxis, oxyPlotYAxis, refSeries, viewSeries, limit1Series, limit2Series, customLimitSeries) = screenFields;
+            }
             return res;
         }
 

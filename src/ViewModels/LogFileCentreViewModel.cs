@@ -244,7 +244,7 @@ namespace SoldaNex.ViewModels
 			section.Blocks.Add(paraContent);
 
 			// A fresh plot in print colours is built for the report so the on-screen plot keeps
-			// its colours and zoom; the rebuild also replaces the stored axis fields.
+			// its colours, zoom and axis fields.
 			Tab.AddPlotToDocument(doc, Resources.LogCentreLevelPrintoutTitle, BuildPlotModelLevel(true), LogFile.LevelMarker1Label, LogFile.LevelMarker2Label);
 
 			AddTracesToDocument(doc, logFile.Header, Resources.LogCentreTracesPrintoutTitle);
@@ -254,6 +254,7 @@ namespace SoldaNex.ViewModels
 
 		private PlotModel BuildPlotModelLevel(bool print = false)
         {
+			var screenAxes = (oxyPlotLevelXAxis, oxyPlotLevelYAxis);
 			// Screen plots use light text on the dark background; printing swaps the two so the
 			// report prints dark on white.
 			OxyColor plotTextColor = oxyWhite;
@@ -264,8 +265,8 @@ namespace SoldaNex.ViewModels
 				plotBackgroundColor = oxyWhite;
 			}
 			PlotModel plotModel = new PlotModel { PlotAreaBorderColor = plotTextColor, Legends = { new OxyPlot.Legends.Legend { TextColor = plotTextColor } }, Title = CentreLevelColumnHeading, TextColor = plotTextColor };
-			// The axes are kept in fields, but each build makes new ones, so they refer to the
-			// most recently built plot.
+			// The axes are kept in fields; each screen build makes new ones, so they refer to
+			// the latest screen plot.
 			oxyPlotLevelXAxis = new LinearAxis { Position = AxisPosition.Bottom, Title = Resources.GraphLevelLogNumTitle, TextColor = plotTextColor, TicklineColor = plotTextColor };
 			oxyPlotLevelYAxis = new LinearAxis { Position = AxisPosition.Left, Title = CentreLevelColumnHeading, TextColor = plotTextColor, TicklineColor = plotTextColor };
 
@@ -337,6 +338,10 @@ namespace SoldaNex.ViewModels
             LevelSeries.Mapping = item => new OxyPlot.DataPoint(((LogCentre)item).LogNum, ((LogCentre)item).Level);
             plotModel.Series.Add(LevelSeries);
 
+			if (print)
+			{
+				(oxyPlotLevelXAxis, oxyPlotLevelYAxis) = screenAxes;
+			}
             return plotModel;
         }
 

@@ -623,6 +623,7 @@ namespace SoldaNex.ViewModels
 
         private PlotModel PlotModelAddTraces(PlotModel model, bool print = false)
         {
+            LineSeries screenSeries = maxLevelTraceSeries;
             _ = oxyWhite;
             OxyColor back = oxyBackGround;
             int cnt = 0;
@@ -696,8 +697,8 @@ namespace SoldaNex.ViewModels
                 model.Annotations.Add(dp);
             }
 
-            // Each rebuild makes a new series and replaces maxLevelTraceSeries, so
-            // ShowMaxLevelTrace always acts on the series in the latest plot.
+            // Each screen rebuild makes a new series and replaces maxLevelTraceSeries, so
+            // ShowMaxLevelTrace always acts on the series in the latest screen plot.
             if (MaxLevelTrace != null)
             {
                 Models.GraphSeriesSettings graphSeriesSettings = Models.GraphColours.GetSeriesColour(cnt);
@@ -724,6 +725,11 @@ namespace SoldaNex.ViewModels
                 model.Series.Add(maxLevelTraceSeries);
 
                 cnt++;
+            }
+
+            if (print)
+            {
+                maxLevelTraceSeries = screenSeries;
             }
             return model;
         }

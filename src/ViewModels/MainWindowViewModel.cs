@@ -394,7 +394,8 @@ namespace SoldaNex.ViewModels
 
         private void Tab_CanPrintChanged(object sender, ViewModelUIValidationEventArgs e)
         {
-            CanPrint = e.IsValid;
+            // A valid entry enables Print only on a tab that prints.
+            CanPrint = e.IsValid && ((ITabWindowViewModel)sender).CanPrint;
             OnPropertyChanged("CanPrint");
         }
         private void Tab_AddNewTab(object sender, AddNewTabEventArgs e)

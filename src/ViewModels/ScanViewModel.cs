@@ -849,12 +849,12 @@ namespace SoldaNex.ViewModels
         }
 
         /// <summary>
-        /// print switches to dark text on a white background. The call also replaces scanSeries,
-        /// customLimitSeries and the axis fields, so building a print plot moves those fields to
-        /// the print model.
+        /// print switches to dark text on a white background. A print plot leaves scanSeries,
+        /// customLimitSeries and the axis fields on the screen plot.
         /// </summary>
         PlotModel BuildPlotModel(bool print)
         {
+            var screenFields = (scanSeries, customLimitSeries, oxyPlotXAxis, oxyPlotYAxis);
             var markerColor = OxyColor.FromRgb(255, 0, 0);
             var backgroundColor = OxyColor.FromRgb(37, 37, 37);
             var smoothColor = OxyColor.FromRgb(255, 255, 0);
@@ -986,6 +986,10 @@ namespace SoldaNex.ViewModels
             retval.MouseMove += OxyPlot_MouseMove;
             retval.MouseUp += OxyPlot_MouseUp;
 
+            if (print)
+            {
+                (scanSeries, customLimitSeries, oxyPlotXAxis, oxyPlotYAxis) = screenFields;
+            }
             return retval;
         }
 

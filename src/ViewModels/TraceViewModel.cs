@@ -874,8 +874,7 @@ namespace SoldaNex.ViewModels
             points_title.Inlines.Add(new Run(Resources.TracePrintoutPointsTitle));
             points.Blocks.Add(points_title);
 
-            // A separate plot model is built for printing with dark text on white; this also
-            // replaces traceSeries and customLimitSeries with the print model's series.
+            // A separate plot model is built for printing with dark text on white.
             AddPlotToDocument(doc, Header, BuildPlotModel(true), 
                 Trace.Marker1Label, Trace.Marker2Label);
             return doc;
@@ -888,6 +887,9 @@ namespace SoldaNex.ViewModels
         /// <returns>PlotModel for this and the output/print printout</returns>
         private PlotModel BuildPlotModel(bool print = false)
         {
+            // A print copy hands the series and axis fields back to the screen chart at the end.
+            var screenFields = (traceSeries, customLimitSeries, oxyPlotXAxis, oxyPlotYAxis);
+
             // generically, the lines and plot and axes etc
             OxyColor axesColor = OxyColor.FromRgb(255, 0, 0);
             OxyColor white = OxyColor.FromRgb(255, 255, 255);
@@ -1015,6 +1017,10 @@ namespace SoldaNex.ViewModels
             model.MouseMove += OxyPlot_MouseMove;
             model.MouseUp += OxyPlot_MouseUp;
 
+            if (print)
+            {
+                (traceSeries, customLimitSeries, oxyPlotXAxis, oxyPlotYAxis) = screenFields;
+            }
             return model;
         }
 

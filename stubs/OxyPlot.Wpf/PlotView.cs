@@ -121,7 +121,8 @@ namespace OxyPlot.Wpf
             using (var canvas = new SKCanvas(bitmap))
             using (var context = new SkiaRenderContext { RenderTarget = RenderTarget.Screen, SkCanvas = canvas, DpiScale = (float)scale })
             {
-                canvas.Clear(SKColors.Transparent);
+                // The model's own background goes first, as under OxyPlot's WPF view.
+                canvas.Clear(model.Background.ToSKColor());
                 lock (model.SyncRoot)
                 {
                     ((IPlotModel)model).Render(context, new OxyRect(0, 0, area.Width, area.Height));
