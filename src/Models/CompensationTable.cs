@@ -251,8 +251,8 @@ namespace SoldaNex.Models
         {
 
             // Loads a table from lines of the form frequency,level, parsed with the invariant
-            // culture they are written in. A line with fewer than two columns throws, and this includes a blank line
-            // inside the text.
+            // culture they are written in. A line with fewer than two columns throws, and this
+            // includes a blank line inside the text.
             CompensationTable compensationTable = new CompensationTable();
             compensationTable.Filename = filename;
             compensationTable.New = false;
