@@ -18,12 +18,12 @@ namespace SoldaNex.Models
         private int packing = 1;
 
         /// <summary>
-        /// The packing argument is not stored, so Packing stays 1 for every instance built here.
+        /// Packing is the boundary, in bytes, that each read is padded up to.
         /// </summary>
         public BinaryReaderExtended(Stream stream, int packing = 1)
                 : base(stream)
         {
-            this.packing = 1;
+            this.packing = packing;
         }
 
         // Properties
@@ -78,12 +78,13 @@ namespace SoldaNex.Models
         /// <param name="count">The number of bytes requested by the read function.</param>
         private void ReadPackingBytes(int count)
         {
-            // With Packing of 1 or less no extra bytes are consumed. Otherwise count % Packing
-            // bytes are skipped; for example, a 3-byte read with Packing 4 skips 3 more bytes.
+            // With Packing of 1 or less no extra bytes are consumed. Otherwise the bytes up to the
+            // next multiple of Packing are skipped; for example, a 3-byte read with Packing 4
+            // skips 1 more byte.
             if (Packing > 1)
             {
                 // Figure out if more bits need read.
-                var packingBitsCount = count % Packing;
+                var packingBitsCount = (Packing - count % Packing) % Packing;
 
                 // Read the bits to the end of the byte
                 base.ReadBytes(packingBitsCount);

@@ -297,6 +297,8 @@ namespace SoldaNex.Models
                     }
 
                 }
+                // Points counts the markers loaded, not those ignored past MaxPoints.
+                channelMarker.Points = channelMarker.DataPoints.Count;
             }
 
             // Cleared at the end, after the additions above have raised change notifications.

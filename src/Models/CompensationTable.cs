@@ -300,6 +300,10 @@ namespace SoldaNex.Models
                             throw new Exception($"{Properties.Resources.ErrorLevelOutOfRange}\r\n{lineLevel} not between {compensationTable.Limits.MinLevel} and {compensationTable.Limits.MaxLevel}");
                         }
 
+                        // Every point loaded is taken as the stop frequency, so it ends as the
+                        // last one, also for a single line or a file cut at MaxPoints.
+                        compensationTable.StopFrequency = new Frequency(lineFrequency, unitsSelected, false, false, compensationTable.Limits.MinFrequency, compensationTable.Limits.MaxFrequency);
+
                         // The first line also sets the table-wide Level and StartFrequency.
                         if (i == 0)
                         {
@@ -310,8 +314,6 @@ namespace SoldaNex.Models
                         }
                         else if (i == dataLines.Length - 1)
                         {
-                            compensationTable.StopFrequency = new Frequency(lineFrequency, unitsSelected, false, false, compensationTable.Limits.MinFrequency, compensationTable.Limits.MaxFrequency);
-
                             // Build the end point.
                             compensationTable.DataPoints.Add(new DataPoint(new Frequency(lineFrequency, unitsSelected, false, false, compensationTable.Limits.MinFrequency, compensationTable.Limits.MaxFrequency), new Level(lineLevel, levelUnitsSelected, false, 0, compensationTable.Limits.MinLevel, compensationTable.Limits.MaxLevel), compensationTable.Limits, false));
                         }

@@ -194,7 +194,7 @@ namespace SoldaNex.Models
             return new DataPoint(point.Limits,true)
             {
                 Frequency = Frequency.Clone(point.Frequency),
-                level = Level.Clone(point.Level)
+                Level = Level.Clone(point.Level)
             };
         }
 

@@ -1018,18 +1018,14 @@ namespace SoldaNex.Models
 						        i++;
 						        pr?.IncrementSection();
 						        lineString = headerLines[i];
-						        // A blank line here is skipped by consuming the next line in its
-						        // place. On every point after the first, j is also stepped back,
-						        // so the same frequency slot is emitted once more. The loop always
-						        // adds exactly 271 points.
+						        // A blank line here is skipped and the next line is read in its
+						        // place, for the same frequency slot. The loop always adds exactly
+						        // 271 points.
 						        if (lineString == "")
 						        { // Skip the odd V8 blank empty space
 							        i++;
 							        pr?.IncrementSection();
-							        if (j > 0)
-							        {
-								        j--;
-							        }
+							        lineString = headerLines[i];
 						        }
 						        double frequency = startFreq + (stopFreq * j);
 						        logFileHeader.ReferenceTrace.Points.Add(new TracePoint(frequency, lineString.ConvertStringToDouble()));
@@ -1062,15 +1058,12 @@ namespace SoldaNex.Models
 								pr?.IncrementSection();
 								lineString = headerLines[i];
 						        // Same blank-line handling as in the reference trace. One blank
-						        // line is swallowed, and for j > 0 the slot index is repeated.
+						        // line is skipped and the next line fills the same slot.
 						        if (lineString == "")
 						        { // Skip the odd V8 blank empty space
 							        i++;
 							        pr?.IncrementSection();
-							        if (j > 0)
-							        {
-								        j--;
-							        }
+							        lineString = headerLines[i];
 						        }
 						        double frequency = startFreq + (stopFreq * j);
 						        logFileHeader.viewTrace.Points.Add(new TracePoint(frequency, lineString.ConvertStringToDouble()));
@@ -1163,6 +1156,9 @@ namespace SoldaNex.Models
 					        if (fields[3].StartsWith("$"))
 					        {
 						        var tmpMarker = new ChannelMarker();
+						        // The marker keeps the On/Off state and name read above.
+						        tmpMarker.Enabled = logFileHeader.Limit1.Enabled;
+						        tmpMarker.Name = logFileHeader.Limit1.Name;
 						        logFileHeader.Limit1 = tmpMarker;
 						        tmpMarker.Points = Convert.ToInt32(fields[2]);
 						        tmpMarker.Filename = fields[3];
@@ -1246,6 +1242,8 @@ namespace SoldaNex.Models
 					        if (fields[3].StartsWith("$"))
 					        {
 						        var tmpMarker = new ChannelMarker();
+						        tmpMarker.Enabled = logFileHeader.Limit2.Enabled;
+						        tmpMarker.Name = logFileHeader.Limit2.Name;
 						        logFileHeader.Limit2 = tmpMarker;
 						        tmpMarker.Points = Convert.ToInt32(fields[2]);
 						        tmpMarker.Filename = fields[3];

@@ -117,10 +117,11 @@ namespace SoldaNex.Models
             if (newlinecount < 2)
                 throw new Exception("No header found.");
 
-            // The header can contain both numbers; is2702 is then true, and it decides the labels
-            // used in error messages.
-            Is2702 = headerstring.ToUpper().Contains("2702");
-            Is1302 = headerstring.ToUpper().Contains("1302");
+            // Only the first header line names the model, so checksum digits such as "2702" on
+            // the second line set no flag. If both numbers appear, is2702 is true, and it decides
+            // the labels used in error messages.
+            Is2702 = headerstring.Split('\n')[0].ToUpper().Contains("2702");
+            Is1302 = headerstring.Split('\n')[0].ToUpper().Contains("1302");
 
             if (!Is2702 && !Is1302)
                 throw new Exception("Not a 2702/1302 file.");
@@ -510,10 +511,10 @@ namespace SoldaNex.Models
 
             public PARAM_OFFSET()
             {
-                _ = new byte[16];
-                _ = new double[COMPENSATION_TABLE_LENGTH];
-                _ = new short[COMPENSATION_TABLE_LENGTH];
-                _ = new short[TRACELENGTH];
+                compfile = new byte[16];
+                compfreq = new double[COMPENSATION_TABLE_LENGTH];
+                compampl = new short[COMPENSATION_TABLE_LENGTH];
+                comptrace = new short[TRACELENGTH];
             }
 
             /// <summary>

@@ -536,8 +536,8 @@ namespace SoldaNex.Models
 
             /// <summary>
             /// Gives every array its file length and every nested block an instance, so a setup can
-            /// be written without being loaded first. Note that viewdata is sized to TRACELENGTH
-            /// here.
+            /// be written without being loaded first. viewdata is sized to TRACEBUFLEN, the length
+            /// Load reads.
             /// </summary>
             public PARAMS_STRUCT()
             {
@@ -545,7 +545,7 @@ namespace SoldaNex.Models
                 midkeysel = new byte[6];
                 RefTraceFileName = new byte[16];
                 reftrace = new Int16[WELRATIX2703.TRACELENGTH];
-                viewdata = new Int16[WELRATIX2703.TRACELENGTH];
+                viewdata = new Int16[WELRATIX2703.TRACEBUFLEN];
                 freqPresets = new PARAM_FREQ[6];
                 for (int x = 0; x < freqPresets.Length; x++)
                     freqPresets[x] = new PARAM_FREQ();
@@ -1233,10 +1233,10 @@ namespace SoldaNex.Models
             }
             if (count < 2)
                 throw new Exception("No header found.");
-            // Both checks search the whole header, including the checksum line, so the digits
-            // "2703" or "1303" anywhere in it set the flag.
-            Is2703 = header.ToUpper().Contains("2703");
-            Is1303 = header.ToUpper().Contains("1303");
+            // Both checks search only the first header line, so checksum digits such as "1303"
+            // on the second line set no flag.
+            Is2703 = header.Split('\n')[0].ToUpper().Contains("2703");
+            Is1303 = header.Split('\n')[0].ToUpper().Contains("1303");
             if (!Is2703 && !Is1303)
                 throw new Exception("Not a 2703/1303 file.");
             // The binary part starts right after the header, which is why offset goes along with

@@ -83,6 +83,19 @@ namespace SoldaNex.Tests
             Assert.StartsWith(Resources.ResourceManager.GetString(resourceName), e.Message);
         }
 
+        [Theory]
+        [InlineData(1)]
+        [InlineData(60)]
+        public void Load_StopFrequencyIsTheLastPointLoaded(int lines)
+        {
+            // One line, or more lines than the 49 that are loaded.
+            string text = string.Join("\n", Enumerable.Range(1, lines).Select(i => $"{i * 10},1"));
+            CompensationTable table = CompensationTable.LoadFromString(text, "stop.cmp", false);
+
+            Assert.Equal(Math.Min(lines, 49) * 10, table.StopFrequency.Value);
+            Assert.False(table.Changed());
+        }
+
         [Fact]
         public void Open_DoesNotCheckFrequencyOrder()
         {

@@ -70,6 +70,18 @@ namespace SoldaNex.Tests
             Assert.Equal(original, File.ReadAllBytes(path + ".bak2"));
         }
 
+        [Fact]
+        public void Reader_SkipsThePaddingUpToThePackingBoundary()
+        {
+            byte[] bytes = { 7, 0, 0, 0, 0x34, 0x12, 0, 0, 1, 2, 3, 0, 9 };
+            BinaryReaderExtended reader = new BinaryReaderExtended(new MemoryStream(bytes), 4);
+
+            Assert.Equal(7, reader.ReadByte());
+            Assert.Equal(0x1234, reader.ReadShort());
+            Assert.Equal(new byte[] { 1, 2, 3 }, reader.ReadBytes(3));
+            Assert.Equal(9, reader.ReadByte());
+        }
+
         [Theory]
         [InlineData("a.txt", "Setup file: WELRATIX2702 V02.00\r\n{0}\r\n", 6306, "settings file")]
         [InlineData("a.set", "Setup file: WELRATIX2702 V02.00\r\n", 6306, "No header")]

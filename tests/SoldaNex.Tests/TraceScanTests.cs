@@ -174,6 +174,48 @@ namespace SoldaNex.Tests
         }
 
         [Fact]
+        public void LogHeader_SkipsABlankLineInsideTheStoredTraces()
+        {
+            // The instrument can leave a blank line among a stored trace's 271 levels.
+            string levels = string.Concat(Enumerable.Range(0, 271).Select(i => (i == 5 ? "\r\n" : "") + $"-{50 + i % 7}.5\r\n"));
+            string log = "##ST\r\n" +
+                         "Start Frequency: 0100.0000 MHz,\r\n" +
+                         "Stop Frequency: 0371.0000 MHz,\r\n" +
+                         "Reference Trace: On,271,REF.CSV,\r\n" + levels +
+                         "View Trace: On,271,\r\n" + levels +
+                         "##EN\r\n";
+
+            LogFileHeader header = LogFileHeader.LoadFromFile(log, "LOG1.CSV");
+
+            foreach (Trace trace in new[] { header.ReferenceTrace, header.ViewTrace })
+            {
+                Assert.Equal(Enumerable.Range(0, 271).Select(i => -50.5 - i % 7), trace.Points.Select(p => p.Value));
+                Assert.Equal(Enumerable.Range(0, 271).Select(i => 100.0 + i), trace.Points.Select(p => Math.Round(p.Frequency, 9)));
+            }
+        }
+
+        [Theory]
+        [InlineData("Limit1")]
+        [InlineData("Limit2")]
+        public void LogHeader_ChannelMarkerLimitKeepsItsStateAndName(string limit)
+        {
+            string log = "##ST\r\n" +
+                         "Start Frequency: 0100.0000 MHz,\r\n" +
+                         "Stop Frequency: 0200.0000 MHz,\r\n" +
+                         $"{limit}: On,Pattern,2,$CHAN.CSV,\r\n" +
+                         "120\r\n" +
+                         "180\r\n" +
+                         "##EN\r\n";
+
+            LogFileHeader header = LogFileHeader.LoadFromFile(log, "LOG1.CSV");
+
+            ChannelMarker marker = (ChannelMarker)(limit == "Limit1" ? header.Limit1 : header.Limit2);
+            Assert.True(limit == "Limit1" ? header.Limit1On : header.Limit2On);
+            Assert.Equal("On,Pattern,2,$CHAN.CSV", marker.Name);
+            Assert.Equal(new[] { 120.0, 180.0 }, marker.DataPoints.Select(p => p.Frequency.Value));
+        }
+
+        [Fact]
         public void LogHeader_ReadsEmbeddedLimitsWithTheirOffset()
         {
             string log = "##ST\r\n" +
