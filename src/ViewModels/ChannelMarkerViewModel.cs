@@ -423,9 +423,8 @@ namespace SoldaNex.ViewModels
         {
             get
             {
-                // Needs a row below, so the last row is excluded; a selection of -1 passes this
-                // test, but the row lookup then fails.
-                return (SelectedRow < (Points.Count - 1)
+                // Needs a selected row and a row below it, so the last row is excluded.
+                return (SelectedRow >= 0 && SelectedRow < (Points.Count - 1)
                     && Points.Count > 1
                     && Points.Count < channelMarker.Limits.MaxPoints);
             }
@@ -607,8 +606,8 @@ namespace SoldaNex.ViewModels
                 {
                     Caption = Properties.Resources.ErrorSave,
                     Message = Properties.Resources.ChannelMarkerSaveError,
-                    Image = MessageBoxImage.Question,
-                    Buttons = MessageBoxButton.YesNoCancel
+                    Image = MessageBoxImage.Warning,
+                    Buttons = MessageBoxButton.OK
                 };
 
                 messageBoxViewModel.Show(Dialogs);
@@ -626,9 +625,8 @@ namespace SoldaNex.ViewModels
                 // becomes "$table".
                 if (!name.StartsWith('$'))
                 {
-                    // Replace changes every occurrence of the name in the path, including any
-                    // folder with the same text.
-                    filename = filename.Replace(name, "$" + name);
+                    // Only the file name gets the prefix; the folder is kept as it is.
+                    filename = Path.Combine(Path.GetDirectoryName(filename), "$" + Path.GetFileName(filename));
                 }
                 channelMarker.SaveAs(filename);
 

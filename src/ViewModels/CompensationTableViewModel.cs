@@ -448,9 +448,9 @@ namespace SoldaNex.ViewModels
 
 		public bool CanInsertAfterRow
 		{
-			// Inserting after needs a next neighbour at SelectedRow + 1, so the last row is
-			// excluded.
-			get { return SelectedRow < Points.Count - 1 && Points.Count > 1 && Points.Count < compensationTable.Limits.MaxPoints; }
+			// Inserting after needs a selected row and a next neighbour at SelectedRow + 1, so
+			// the last row is excluded.
+			get { return SelectedRow >= 0 && SelectedRow < Points.Count - 1 && Points.Count > 1 && Points.Count < compensationTable.Limits.MaxPoints; }
 		}
 
 		public override int SelectedRow

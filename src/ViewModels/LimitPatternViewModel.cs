@@ -471,9 +471,9 @@ namespace SoldaNex.ViewModels
 
         public bool CanInsertAfterRow
         {
-            // Insert-after averages the selected row with the one below it, so the last row cannot
-            // be used. The count must also stay below MaxPoints.
-            get { return SelectedRow < Points.Count - 1 && Points.Count > 1 && Points.Count < limitPattern.Limits.MaxPoints; }
+            // Insert-after averages the selected row with the one below it, so a row must be
+            // selected and the last row cannot be used. The count must also stay below MaxPoints.
+            get { return SelectedRow >= 0 && SelectedRow < Points.Count - 1 && Points.Count > 1 && Points.Count < limitPattern.Limits.MaxPoints; }
         }
 
         public override int SelectedRow

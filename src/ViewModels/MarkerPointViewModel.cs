@@ -28,10 +28,11 @@ namespace SoldaNex.ViewModels
         private void Frequency_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Value and StringValue are two views of the same quantity, so either change re-raises
-            // the single bound "Frequency" property.
+            // both the text and the numeric property.
             if (e.PropertyName == "Value" || e.PropertyName == "StringValue")
             {
                 OnPropertyChanged("Frequency");
+                OnPropertyChanged("FrequencyValue");
             }
             else if (e.PropertyName == "Limits")
             {

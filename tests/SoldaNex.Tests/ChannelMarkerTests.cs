@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Xml.Serialization;
 using SoldaNex.Models;
 using SoldaNex.Properties;
+using SoldaNex.ViewModels;
 using Xunit;
 
 namespace SoldaNex.Tests
@@ -90,6 +92,30 @@ namespace SoldaNex.Tests
 
             Assert.Equal(stop, marker.StopFrequency.Value);
             Assert.False(marker.Changed());
+        }
+
+        [Fact]
+        public void Import_StopsAtMaxPointsAndCountsTheMarkersLoaded()
+        {
+            ChannelMarker marker = ChannelMarker.LoadFromString(string.Join("\n", Enumerable.Range(1, 60).Select(i => $"{i * 10}")), "import.csv", true);
+
+            Assert.Equal(49, marker.DataPoints.Count);
+            Assert.Equal(49, marker.Points);
+            Assert.Equal(490, marker.StopFrequency.Value);
+        }
+
+        [Fact]
+        public void MarkerRow_RaisesItsNumberWhenTheFrequencyChanges()
+        {
+            ChannelMarker marker = new ChannelMarker("Channels", 100, 200, Hertz.MHz, 2, true);
+            MarkerPointViewModel row = new MarkerPointViewModel(marker.DataPoints[0]);
+            List<string> raised = new List<string>();
+            row.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            marker.DataPoints[0].Frequency.StringValue = "150";
+
+            Assert.Contains("FrequencyValue", raised);
+            Assert.Equal(150, row.FrequencyValue);
         }
 
         [Theory]
