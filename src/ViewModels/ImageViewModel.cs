@@ -300,14 +300,28 @@ namespace SoldaNex.ViewModels
         /***** SaveAs *****/
         public override bool SaveAs(string filename)
         {
-            // FileMode.Create overwrites an existing file and truncates it.
-            using (FileStream stream = new FileStream(filename, FileMode.Create))
+            // FileMode.Create overwrites an existing file and truncates it. Any failure while
+            // creating or encoding the file shows a warning dialog and returns false.
+            try
             {
-                // The data is written as PNG whatever the chosen extension is, even though the
-                // filter offers .bmp.
-                PngBitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(Image));
-                encoder.Save(stream);
+                using (FileStream stream = new FileStream(filename, FileMode.Create))
+                {
+                    // The data is written as a bitmap, the format the filter offers.
+                    BmpBitmapEncoder encoder = new BmpBitmapEncoder();
+                    encoder.Frames.Add(BitmapFrame.Create(Image));
+                    encoder.Save(stream);
+                }
+            }
+            catch (Exception e)
+            {
+                new MessageBoxViewModel("", "")
+                {
+                    Caption = Properties.Resources.ErrorSave,
+                    Message = e.Message,
+                    Image = MessageBoxImage.Warning,
+                    Buttons = MessageBoxButton.OK
+                }.Show(Dialogs);
+                return false;
             }
             return true;
         }
@@ -323,8 +337,7 @@ namespace SoldaNex.ViewModels
             bool result = saveFileDialog.Show(Dialogs);
             if (result)
             {
-                // SaveAs's result is ignored here, and an exception from writing the file is not
-                // caught.
+                // SaveAs's result is ignored here; SaveAs has already shown any failure.
                 SaveAs(saveFileDialog.FileName);
             }
         }

@@ -265,7 +265,8 @@ namespace SoldaNex.ViewModels
             {
                 using(FileStream stream = new FileStream(filename, FileMode.Create))
                 {
-                    PngBitmapEncoder encoder = new PngBitmapEncoder();
+                    // JPEG, the format the save dialog offers.
+                    JpegBitmapEncoder encoder = new JpegBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(liveImage.Image));
                     encoder.Save(stream);
 

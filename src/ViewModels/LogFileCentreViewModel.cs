@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO.Compression;
 using System.IO.Packaging;
+using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using static SoldaNex.Models.LogFileCentre;
@@ -136,8 +137,8 @@ namespace SoldaNex.ViewModels
 			get
 			{
 				// Returns the whole Centres collection, not one entry; SelectedLog only decides
-				// whether it is returned or null. BuildPlotModelLevel reads Points.Count, so a
-				// null here would throw while the plot is built.
+				// whether it is returned or null. BuildPlotModelLevel allows for a null here,
+				// as for a log without readings.
 				if (logFile.Centres.Count > SelectedLog)
 				{
 					return logFile.Centres;
@@ -150,10 +151,9 @@ namespace SoldaNex.ViewModels
 		}
 
 		/// <summary>
-		/// Takes the units from the first reading, so an empty Centres collection throws when the
-		/// heading is read, including from the constructor through BuildPlotModelLevel.
+		/// Takes the units from the first reading; a log without readings shows no units.
 		/// </summary>
-		public string CentreLevelColumnHeading => String.Format("{0} ({1})",Resources.LogCentreLevelColumnHeading, logFile.Centres[0].LevelUnits);
+		public string CentreLevelColumnHeading => String.Format("{0} ({1})",Resources.LogCentreLevelColumnHeading, logFile.Centres.FirstOrDefault()?.LevelUnits);
 
 		public int SelectedLog
 		{
@@ -273,7 +273,7 @@ namespace SoldaNex.ViewModels
 			// Above 25 readings the X axis aims at about ten major ticks; e.g. 250 readings give a
 			// major step of 25 and a minor step of 2, while 60 readings give a minor step of 0
 			// from integer division, raised to 1.
-			if (Points.Count > 25)
+			if (Points?.Count > 25)
 			{
 				var major = Points.Count / 10;
 				var minor = Points.Count / 100;
@@ -309,11 +309,11 @@ namespace SoldaNex.ViewModels
 			};
 
 			// Marker one is yellow and marker two cyan, placed at their readings' log number and
-			// level.
+			// level. A log without readings has no markers, and they are not added.
 			PointAnnotation MarkerOneLevel = new PointAnnotation
             {
-                X = LogFile.LevelMarker1.LogNum,
-                Y = LogFile.LevelMarker1.Level,
+                X = LogFile.LevelMarker1?.LogNum ?? 0,
+                Y = LogFile.LevelMarker1?.Level ?? 0,
                 Stroke = OxyColor.FromRgb(255, 255, 0),
                 StrokeThickness = 3,
 				Fill = OxyColor.FromRgb(255, 255, 0),
@@ -322,16 +322,19 @@ namespace SoldaNex.ViewModels
 
             PointAnnotation MarkerTwoLevel = new PointAnnotation
             {
-                X = LogFile.LevelMarker2.LogNum,
-                Y = LogFile.LevelMarker2.Level,
+                X = LogFile.LevelMarker2?.LogNum ?? 0,
+                Y = LogFile.LevelMarker2?.Level ?? 0,
                 Stroke = OxyColor.FromRgb(0, 255, 255),
                 StrokeThickness = 3,
 				Fill = OxyColor.FromRgb(0, 255, 255),
                 TextColor = OxyColor.FromRgb(0, 255, 255),
             };
 
-            plotModel.Annotations.Add(MarkerOneLevel);
-            plotModel.Annotations.Add(MarkerTwoLevel);
+            if (LogFile.LevelMarker1 != null)
+            {
+                plotModel.Annotations.Add(MarkerOneLevel);
+                plotModel.Annotations.Add(MarkerTwoLevel);
+            }
 
             // The mapping turns each reading into an X of log number and a Y of level; ItemsSource
             // has to hold LogCentre items or the cast throws.

@@ -30,8 +30,8 @@ namespace SoldaNex.ViewModels
 
         #region Constructor/Destructor
         /// <summary>
-        /// The plot is built only when at least one trace exists, so PlotModelTraces stays null for
-        /// an empty log; members that use it must allow for that.
+        /// The traces are added only when at least one trace exists; for an empty log
+        /// PlotModelTraces keeps the plot the base constructor built.
         /// </summary>
         public LogFileFullViewModel(Models.LogFileFull logFile, MainWindowViewModel mainVM)
             : base(mainVM, logFile.Header, true, true)
@@ -634,8 +634,9 @@ namespace SoldaNex.ViewModels
                 back = oxyWhite;
             }
 
-            // Traces is null when SelectedLog is out of range, and this loop then throws.
-            foreach (Models.LogFull log in Traces)
+            // Traces is null when SelectedLog is out of range, e.g. for a log without traces, and
+            // then no trace is drawn.
+            foreach (Models.LogFull log in Traces ?? new())
             {
                 if (log.TraceSelected)
                 {

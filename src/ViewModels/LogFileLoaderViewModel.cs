@@ -153,6 +153,10 @@ namespace SoldaNex.ViewModels
                         {
                             Application.Current.Dispatcher.Invoke(() =>
                             {
+                                // A Cancel on the UI thread has closed the dialog and cleared
+                                // vm.mainVM, so the tab is dropped.
+                                if (vm.mainVM == null)
+                                    return;
                                 mainVM.AddTab(tab);
                                 vm.Close();
                             });
@@ -242,23 +246,35 @@ namespace SoldaNex.ViewModels
                 }
                 else
                 {
-                    _ = new MessageBoxViewModel(Properties.Resources.LogFileOpenErrorMessage, Properties.Resources.LogFileOpenFileHeading).Show(mainVM.Dialogs);
+                    ShowMessage(new MessageBoxViewModel(Properties.Resources.LogFileOpenErrorMessage, Properties.Resources.LogFileOpenFileHeading), mainVM);
                     tab = null;
                 }
             }
             catch (Exception)
             {
-                _ = new MessageBoxViewModel("", "")
+                ShowMessage(new MessageBoxViewModel("", "")
                 {
                     Caption = Properties.Resources.ErrorFileRead,
                     Message = Properties.Resources.LogReadError,
                     Image = MessageBoxImage.Warning,
                     Buttons = MessageBoxButton.OK,
-                }.Show(mainVM.Dialogs);
+                }, mainVM);
                 tab = null;
             }
 
             return tab;
+        }
+
+        /// <summary>
+        /// LoadFile runs on a worker thread, so a message goes into the UI-bound Dialogs through the
+        /// application's dispatcher; without a running application it is shown directly.
+        /// </summary>
+        private static void ShowMessage(MessageBoxViewModel message, MainWindowViewModel mainVM)
+        {
+            if (Application.Current != null && Application.Current.Dispatcher != null)
+                Application.Current.Dispatcher.Invoke(() => message.Show(mainVM.Dialogs));
+            else
+                message.Show(mainVM.Dialogs);
         }
 
         protected virtual void Cancel()

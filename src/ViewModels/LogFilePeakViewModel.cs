@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using static SoldaNex.Models.LogFilePeak;
@@ -142,9 +143,9 @@ namespace SoldaNex.ViewModels
         }
 
         /// <summary>
-        /// Takes the units from the first reading, so a log without readings throws here.
+        /// Takes the units from the first reading; a log without readings shows no units.
         /// </summary>
-        public string PeakLevelColumnHeading => String.Format("{0} ({1})", Resources.LogPeakLevelColumnHeading, logFile.Peaks[0].LevelUnits);
+        public string PeakLevelColumnHeading => String.Format("{0} ({1})", Resources.LogPeakLevelColumnHeading, logFile.Peaks.FirstOrDefault()?.LevelUnits);
 
         public string PeakFrequencyColumnHeading => String.Format("{0} ({1})", Resources.LogPeakFrequencyColumnHeading, logFile.Header.StartFrequency.Units);
 
@@ -254,13 +255,13 @@ namespace SoldaNex.ViewModels
         private PlotModel BuildPlotModelLevel(bool print = false)
         {
             return BuildPlotModel(PeakLevelColumnHeading, item => new OxyPlot.DataPoint(((LogPeak)item).LogNum, ((LogPeak)item).Level),
-                LogFile.LevelMarker1.Level, LogFile.LevelMarker2.Level, print);
+                LogFile.LevelMarker1?.Level ?? 0, LogFile.LevelMarker2?.Level ?? 0, print);
         }
 
         private PlotModel BuildPlotModelFrequency(bool print = false)
         {
             return BuildPlotModel(PeakFrequencyColumnHeading, item => new OxyPlot.DataPoint(((LogPeak)item).LogNum, ((LogPeak)item).Frequency),
-                LogFile.LevelMarker1.Frequency, LogFile.LevelMarker2.Frequency, print);
+                LogFile.LevelMarker1?.Frequency ?? 0, LogFile.LevelMarker2?.Frequency ?? 0, print);
         }
 
         /// <summary>
@@ -283,7 +284,7 @@ namespace SoldaNex.ViewModels
 
             // Above 25 readings the X axis aims at about ten major ticks, as on the centre-level
             // plot.
-            if (Points.Count > 25)
+            if (Points?.Count > 25)
             {
                 xAxis.MajorStep = Points.Count / 10;
                 xAxis.MinorStep = Math.Max(Points.Count / 100, 1);
@@ -311,24 +312,28 @@ namespace SoldaNex.ViewModels
                 Mapping = mapping,
             });
 
-            plotModel.Annotations.Add(new PointAnnotation
+            // A log without readings has no markers, and none is added.
+            if (LogFile.LevelMarker1 != null)
             {
-                X = LogFile.LevelMarker1.LogNum,
-                Y = marker1Y,
-                Stroke = OxyColor.FromRgb(255, 255, 0),
-                StrokeThickness = 3,
-                Fill = OxyColor.FromRgb(255, 255, 0),
-                TextColor = OxyColor.FromRgb(255, 255, 0),
-            });
-            plotModel.Annotations.Add(new PointAnnotation
-            {
-                X = LogFile.LevelMarker2.LogNum,
-                Y = marker2Y,
-                Stroke = OxyColor.FromRgb(0, 255, 255),
-                StrokeThickness = 3,
-                Fill = OxyColor.FromRgb(0, 255, 255),
-                TextColor = OxyColor.FromRgb(0, 255, 255),
-            });
+                plotModel.Annotations.Add(new PointAnnotation
+                {
+                    X = LogFile.LevelMarker1.LogNum,
+                    Y = marker1Y,
+                    Stroke = OxyColor.FromRgb(255, 255, 0),
+                    StrokeThickness = 3,
+                    Fill = OxyColor.FromRgb(255, 255, 0),
+                    TextColor = OxyColor.FromRgb(255, 255, 0),
+                });
+                plotModel.Annotations.Add(new PointAnnotation
+                {
+                    X = LogFile.LevelMarker2.LogNum,
+                    Y = marker2Y,
+                    Stroke = OxyColor.FromRgb(0, 255, 255),
+                    StrokeThickness = 3,
+                    Fill = OxyColor.FromRgb(0, 255, 255),
+                    TextColor = OxyColor.FromRgb(0, 255, 255),
+                });
+            }
 
             return plotModel;
         }

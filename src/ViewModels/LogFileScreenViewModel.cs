@@ -165,11 +165,26 @@ namespace SoldaNex.ViewModels
         }
 
         /// <summary>
-        /// Writes the image as the BMP it is in the log.
+        /// Writes the image as the BMP it is in the log. A failure shows a warning and returns
+        /// false.
         /// </summary>
         public override bool SaveAs(string filename)
         {
-            File.WriteAllBytes(filename, logFile.ImageData);
+            try
+            {
+                File.WriteAllBytes(filename, logFile.ImageData);
+            }
+            catch
+            {
+                new MessageBoxViewModel("", "")
+                {
+                    Caption = Properties.Resources.ErrorSave,
+                    Message = Properties.Resources.LogFileSaveError,
+                    Image = System.Windows.MessageBoxImage.Warning,
+                    Buttons = System.Windows.MessageBoxButton.OK
+                }.Show(Dialogs);
+                return false;
+            }
             return true;
         }
 

@@ -412,10 +412,9 @@ namespace SoldaNex.ViewModels
         {
             get
             {
-                if (customLimit != null)
+                // An empty custom limit returns false, as Max and Min throw on an empty sequence.
+                if (customLimit != null && customLimit.DataPoints.Count > 0)
                 {
-                    // Max and Min throw on an empty sequence before the Count check below is
-                    // reached, so an empty custom limit fails here rather than returning false.
                     double max = customLimit.DataPoints.Max(p => p.Level.Value);
                     double min = customLimit.DataPoints.Min(p => p.Level.Value);
                     return customLimit.DataPoints.Count > 0 && 
