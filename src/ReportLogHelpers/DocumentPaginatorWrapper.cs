@@ -89,10 +89,17 @@ namespace SoldaNex.ReportLogHelpers
 
         public override int PageCount => m_Paginator.PageCount;
 
+        /// <summary>
+        /// The whole page; the inner paginator lays its content out inside the margins.
+        /// </summary>
         public override Size PageSize
         {
-            get { return m_Paginator.PageSize; }
-            set { m_Paginator.PageSize = value; }
+            get { return m_PageSize; }
+            set
+            {
+                m_PageSize = value;
+                m_Paginator.PageSize = new Size(value.Width - (m_Margin.Width * 2), value.Height - (m_Margin.Height * 2));
+            }
         }
 
         public override IDocumentPaginatorSource Source => m_Paginator.Source;

@@ -91,7 +91,7 @@ namespace SoldaNex.Views
         }
 
         public static readonly DependencyProperty MinProperty =
-            DependencyProperty.Register("Min", typeof(int), typeof(IntLimits), new FrameworkPropertyMetadata(Int32.MaxValue));
+            DependencyProperty.Register("Min", typeof(int), typeof(IntLimits), new FrameworkPropertyMetadata(Int32.MinValue));
         public int Min
         {
             get { return (int)GetValue(MinProperty); }

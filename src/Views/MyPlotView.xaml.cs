@@ -177,16 +177,20 @@ namespace SoldaNex.Views
 
         #region - Properties -
 
+        /// <summary>
+        /// Backed by ModelProperty, so a value set in code and one set through a binding are the
+        /// same.
+        /// </summary>
         public PlotModel Model
         {
             get
             {
-                return plotModel;
+                return (PlotModel)GetValue(ModelProperty);
             }
 
             set
             {
-                plotModel = value;
+                SetValue(ModelProperty, value);
             }
         }
 

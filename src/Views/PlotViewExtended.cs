@@ -2,6 +2,7 @@ namespace SoldaNex.Views;
 
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using OxyPlot;
 using OxyPlot.Wpf;
 
@@ -59,6 +60,24 @@ public class PlotViewExtended : PlotView {
         this.AddVisualChild(this.toolBar);
     }
 
+    // The toolbar is an extra visual child after the control's own, so it is counted, returned,
+    // measured and arranged here at its Canvas position.
+    protected override int VisualChildrenCount => base.VisualChildrenCount + 1;
+
+    protected override Visual GetVisualChild(int index) =>
+        index == base.VisualChildrenCount ? this.toolBar : base.GetVisualChild(index);
+
+    protected override Size MeasureOverride(Size constraint) {
+        this.toolBar.Measure(constraint);
+        return base.MeasureOverride(constraint);
+    }
+
+    protected override Size ArrangeOverride(Size arrangeBounds) {
+        var size = base.ArrangeOverride(arrangeBounds);
+        this.toolBar.Arrange(new Rect(new Point(Canvas.GetLeft(this.toolBar), Canvas.GetTop(this.toolBar)), this.toolBar.DesiredSize));
+        return size;
+    }
+
     private bool IsPanChecked => this.CurrentCommand == PlotCommandTypes.Pan;
 
     private bool IsZoomByRectangleChecked => this.CurrentCommand == PlotCommandTypes.ZoomByRectangle;
@@ -96,6 +115,7 @@ public class PlotViewExtended : PlotView {
             Content = header,
             IsEnabled = isChecked
         };
+        addTo.Items.Add(button);
 
         return button;
     }
