@@ -312,11 +312,6 @@ namespace SoldaNex.Models
                             compensationTable.Level = new Level(lineLevel, levelUnitsSelected, false, 0, compensationTable.Limits.MinLevel, compensationTable.Limits.MaxLevel);
                             compensationTable.DataPoints.Add(new DataPoint(new Frequency(lineFrequency, unitsSelected, false, false, compensationTable.Limits.MinFrequency, compensationTable.Limits.MaxFrequency), new Level(lineLevel, levelUnitsSelected, false, 0, compensationTable.Limits.MinLevel, compensationTable.Limits.MaxLevel), compensationTable.Limits, false));
                         }
-                        else if (i == dataLines.Length - 1)
-                        {
-                            // Build the end point.
-                            compensationTable.DataPoints.Add(new DataPoint(new Frequency(lineFrequency, unitsSelected, false, false, compensationTable.Limits.MinFrequency, compensationTable.Limits.MaxFrequency), new Level(lineLevel, levelUnitsSelected, false, 0, compensationTable.Limits.MinLevel, compensationTable.Limits.MaxLevel), compensationTable.Limits, false));
-                        }
                         else
                         {
                             compensationTable.DataPoints.Add(new DataPoint(new Frequency(lineFrequency, unitsSelected, false, false, compensationTable.Limits.MinFrequency, compensationTable.Limits.MaxFrequency), new Level(lineLevel, levelUnitsSelected, false, 0, compensationTable.Limits.MinLevel, compensationTable.Limits.MaxLevel), compensationTable.Limits, false));

@@ -117,16 +117,16 @@ namespace SoldaNex.Models
             if (newlinecount < 2)
                 throw new Exception("No header found.");
 
+            string[] headerlines = headerstring.Split('\n');
             // Only the first header line names the model, so checksum digits such as "2702" on
             // the second line set no flag. If both numbers appear, is2702 is true, and it decides
             // the labels used in error messages.
-            Is2702 = headerstring.Split('\n')[0].ToUpper().Contains("2702");
-            Is1302 = headerstring.Split('\n')[0].ToUpper().Contains("1302");
+            Is2702 = headerlines[0].ToUpper().Contains("2702");
+            Is1302 = headerlines[0].ToUpper().Contains("1302");
 
             if (!Is2702 && !Is1302)
                 throw new Exception("Not a 2702/1302 file.");
 
-            string[] headerlines = headerstring.Split('\n');
             // The version is the fourth space-separated word of the first line with its first
             // character dropped, parsed with the invariant culture so "2.00" reads the same under
             // any locale.

@@ -1235,8 +1235,9 @@ namespace SoldaNex.Models
                 throw new Exception("No header found.");
             // Both checks search only the first header line, so checksum digits such as "1303"
             // on the second line set no flag.
-            Is2703 = header.Split('\n')[0].ToUpper().Contains("2703");
-            Is1303 = header.Split('\n')[0].ToUpper().Contains("1303");
+            string modelLine = header.Split('\n')[0].ToUpper();
+            Is2703 = modelLine.Contains("2703");
+            Is1303 = modelLine.Contains("1303");
             if (!Is2703 && !Is1303)
                 throw new Exception("Not a 2703/1303 file.");
             // The binary part starts right after the header, which is why offset goes along with

@@ -50,8 +50,6 @@ namespace SoldaNex.Views
         }
         #endregion
 
-        private PlotModel plotModel;
-
         /// <summary>
         /// InitializeComponent must run first so that MyPlot exists. The controller must be
         /// replaced before OnSetPanCommand runs, because that method rebinds on MyPlot.Controller.
@@ -92,10 +90,6 @@ namespace SoldaNex.Views
             OnSetPanCommand();
         }
 
-        ~MyPlotView()
-        {
-            plotModel = null;
-        }
         #region Commands
 
         /// <summary>
