@@ -744,33 +744,33 @@ namespace SoldaNex.Models
 			        {
 				        lineString = lineString.Substring(0, lineString.Length - 1);
 			        }
-			        string[] tmpSplit = lineString.Split(':');
-			        string tmpSub = tmpSplit[1].Trim();
+			        string[] lineParts = lineString.Split(':');
+			        string lineValue = lineParts[1].Trim();
 			        if (lineString.Contains("File Version Number...:"))
 			        {
-				        logFileHeader.FileVersionString = tmpSub;
+				        logFileHeader.FileVersionString = lineValue;
 			        }
 
 			        if (lineString.Contains("Prefs Trace CSV:")
-			            && Enum.TryParse(tmpSub.Trim(), out PrefsTraceCSV prefsTraceCSV))
+			            && Enum.TryParse(lineValue.Trim(), out PrefsTraceCSV prefsTraceCSV))
 			        {
 				        logFileHeader.PrefsTraceCSVString = prefsTraceCSV;
 			        }
 
 			        if (lineString.Contains("Date DD-MM-YY:"))
 			        {
-				        logFileHeader.LogDate = tmpSub;
+				        logFileHeader.LogDate = lineValue;
 			        }
 
 			        if (lineString.Contains("Serial No:"))
 			        {
-				        logFileHeader.LogSerial = tmpSub;
+				        logFileHeader.LogSerial = lineValue;
 			        }
 
 			        if (lineString.Contains("Product:")
 			            || lineString.Contains("Model Type:"))
 			        {
-				        if (Enum.TryParse(tmpSub, out Product product))
+				        if (Enum.TryParse(lineValue, out Product product))
 				        {
 					        logFileHeader.LogProduct = product;
 				        }
@@ -783,34 +783,34 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("Analyser Firmware:"))
 			        {
-				        logFileHeader.LogFirmware = tmpSub;
+				        logFileHeader.LogFirmware = lineValue;
 			        }
 
 			        if (lineString.Contains("Log Type:")
-			            && Enum.TryParse(tmpSub.Replace(" ", "_"), out LogFileType logFileType))
+			            && Enum.TryParse(lineValue.Replace(" ", "_"), out LogFileType logFileType))
 			        {
 				        logFileHeader.type = logFileType;
 			        }
 
 			        if (lineString.Contains("Log Trigger:"))
 			        {
-				        logFileHeader.LogTrigger = tmpSub;
+				        logFileHeader.LogTrigger = lineValue;
 			        }
 
 			        // The time itself contains a colon, so the seconds part lands in the third
 			        // split field.
 			        if (lineString.Contains("Log Timer (mm-ss):"))
 			        {
-				        logFileHeader.LogTimer = tmpSub + ":" + tmpSplit[2];
+				        logFileHeader.LogTimer = lineValue + ":" + lineParts[2];
 			        }
 
 			        // Marker 1
 			        if (lineString.Contains("Marker1:"))
 			        {
-				        string[] fields = tmpSub.Split(',');
+				        string[] fields = lineValue.Split(',');
 				        logFileHeader.Marker1 = new Marker(fields[1].ConvertStringToDouble(), hwUnits, false,logFileHeader.Limits.MinFrequency,logFileHeader.Limits.MaxFrequency)
 				        {
-					        marker = tmpSub,
+					        marker = lineValue,
 					        Enabled = fields[0].ToUpper().Contains("ON")
 				        };
 			        }
@@ -818,24 +818,24 @@ namespace SoldaNex.Models
 			        // Marker 2
 			        if (lineString.Contains("Marker2:"))
 			        {
-				        string[] fields = tmpSub.Split(',');
+				        string[] fields = lineValue.Split(',');
 
 				        logFileHeader.Marker2 = new Marker(fields[1].ConvertStringToDouble(), hwUnits, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency)
 				        {
-					        marker = tmpSub,
+					        marker = lineValue,
 					        Enabled = fields[0].ToUpper().Contains("ON")
 				        };
 			        }
 
 			        if (lineString.Contains("Marker Units:")
-			            && Enum.TryParse(tmpSub, out LevelUnits levelUnits1))
+			            && Enum.TryParse(lineValue, out LevelUnits levelUnits1))
 			        {
 				        logFileHeader.MarkerUnits = levelUnits1;
 			        }
 
 			        if (lineString.Contains("Trace Type:"))
 			        {
-				        logFileHeader.TraceType = tmpSub;
+				        logFileHeader.TraceType = lineValue;
 			        }
 
 			        // DisplayUnit falls back to dBµV when the units cannot be parsed. In that case
@@ -843,7 +843,7 @@ namespace SoldaNex.Models
 			        if (lineString.Contains("Trace Units:"))
 			        {
 				        logFileHeader.DisplayUnit = LevelUnits.dBµV;
-				        if (Enum.TryParse(tmpSub, out LevelUnits levelUnits))
+				        if (Enum.TryParse(lineValue, out LevelUnits levelUnits))
 				        {
 					        logFileHeader.LogTraceUnits = levelUnits;
 					        logFileHeader.DisplayUnit = levelUnits;
@@ -852,20 +852,20 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("Start Frequency:"))
 			        {
-				        logFileHeader.StartFrequency = Frequency.LoadFromText(tmpSub, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
+				        logFileHeader.StartFrequency = Frequency.LoadFromText(lineValue, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
 			        }
 
 			        if (lineString.Contains("Stop Frequency:"))
 			        {
-				        logFileHeader.StopFrequency = Frequency.LoadFromText(tmpSub, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
+				        logFileHeader.StopFrequency = Frequency.LoadFromText(lineValue, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
 			        }
 					if (lineString.Contains("Centre Frequency:"))
 			        {
-				        logFileHeader.CentreFrequency = Frequency.LoadFromText(tmpSub, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
+				        logFileHeader.CentreFrequency = Frequency.LoadFromText(lineValue, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
 			        }
 			        if (lineString.Contains("Span Frequency:"))
 			        {
-				        logFileHeader.SpanFrequency = Frequency.LoadFromText(tmpSub, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
+				        logFileHeader.SpanFrequency = Frequency.LoadFromText(lineValue, hwUnits, true, false, logFileHeader.Limits.MinFrequency, logFileHeader.Limits.MaxFrequency);
 			        }
 			        // "Auto RBW:" also contains "RBW:", so it must be checked first to avoid
 			        // overwriting LogRBW.
@@ -873,20 +873,20 @@ namespace SoldaNex.Models
 			        {
 				        if (lineString.Contains("Auto RBW:"))
 				        {
-					        logFileHeader.RBWAutoString = tmpSub;
+					        logFileHeader.RBWAutoString = lineValue;
 				        }
 				        else
 				        {
 					        // Spaces are removed so the value can be padded again in
 					        // BuildTraceFileHeader.
-					        logFileHeader.LogRBW = tmpSub.Replace(" ", "");
+					        logFileHeader.LogRBW = lineValue.Replace(" ", "");
 				        }
 			        }
 
 			        if (lineString.Contains("Video Filter:")
 			            || lineString.Contains("VBW:"))
 			        {
-				        logFileHeader.LogVideoFilter = tmpSub;
+				        logFileHeader.LogVideoFilter = lineValue;
 			        }
 
 			        // "VBW Track:" and "VBW Track Offset:" both contain "VBW:", so LogVideoFilter
@@ -906,18 +906,18 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("Detector Type:"))
 			        {
-				        logFileHeader.LogDetectorType = tmpSub;
+				        logFileHeader.LogDetectorType = lineValue;
 			        }
 
 			        // A "Sweep Mode:" line sets both LogImageRejection and LogSweepMode.
 			        if (lineString.Contains("Sweep Mode:"))
 			        {
-				        logFileHeader.LogImageRejection = tmpSub;
+				        logFileHeader.LogImageRejection = lineValue;
 			        }
 
 			        if (lineString.Contains("Internal Attenuator:"))
 			        {
-				        logFileHeader.LogInternalAttenuator = (tmpSub.ToUpper().Contains("ON"));
+				        logFileHeader.LogInternalAttenuator = (lineValue.ToUpper().Contains("ON"));
 			        }
 
 			        // The attenuator step is inferred from text in the line. In dBm, "-20", "+20"
@@ -976,18 +976,18 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("Demodulation:"))
 			        {
-				        logFileHeader.LogDemodulation = (tmpSub.Contains("On"));
+				        logFileHeader.LogDemodulation = (lineValue.Contains("On"));
 			        }
 
 			        if (lineString.Contains("Graticule Mode:"))
 			        {
-				        logFileHeader.LogGraticuleMode = tmpSub;
+				        logFileHeader.LogGraticuleMode = lineValue;
 			        }
 
 			        if (lineString.Contains("Reference Trace:"))
 			        {
-				        string[] fields = tmpSub.Split(',');
-				        logFileHeader.ReferenceTrace.Text = tmpSub;
+				        string[] fields = lineValue.Split(',');
+				        logFileHeader.ReferenceTrace.Text = lineValue;
 				        logFileHeader.ReferenceTrace.On = (fields[0].Contains("On"));
 				        // Only a count of exactly 271 triggers reading stored points. Any other
 				        // count leaves the trace disabled, and its data lines are then parsed as
@@ -1039,8 +1039,8 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("View Trace:"))
 			        {
-				        string[] fields = tmpSub.Split(',');
-				        logFileHeader.viewTrace.Text = tmpSub;
+				        string[] fields = lineValue.Split(',');
+				        logFileHeader.viewTrace.Text = lineValue;
 				        logFileHeader.viewTrace.On = (fields[0].Contains("On"));
 				        if (Convert.ToInt32(fields[1]) == 271)
 				        {
@@ -1077,56 +1077,56 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("Live Trace:"))
 			        {
-				        logFileHeader.LogLiveTraceOn = (tmpSub.ToUpper().Contains("ON"));
+				        logFileHeader.LogLiveTraceOn = (lineValue.ToUpper().Contains("ON"));
 			        }
 
 			        if (lineString.Contains("Trace Mode:"))
 			        {
-				        logFileHeader.LogTraceMode = tmpSub;
+				        logFileHeader.LogTraceMode = lineValue;
 			        }
 
 			        if (lineString.Contains("Average Count:"))
 			        {
-				        logFileHeader.LogAverageCount = Convert.ToInt32(tmpSub);
+				        logFileHeader.LogAverageCount = Convert.ToInt32(lineValue);
 			        }
 					if (lineString.Contains("Graticule Scale:"))
 			        {
-				        logFileHeader.LogGraticuleScale = tmpSub;
+				        logFileHeader.LogGraticuleScale = lineValue;
 			        }
 			        if (lineString.Contains("Graticule Shift:"))
 			        {
-				        logFileHeader.LogGraticuleShift = tmpSub;
+				        logFileHeader.LogGraticuleShift = lineValue;
 			        }
 
 			        if (lineString.Contains("Update Time:"))
 			        {
-				        logFileHeader.LogUpdateTime = tmpSub;
+				        logFileHeader.LogUpdateTime = lineValue;
 			        }
 
 			        if (lineString.Contains("Sweep Control:")
 			            || lineString.Contains("Sweep Mode:"))
 			        {
-				        logFileHeader.LogSweepMode = tmpSub;
+				        logFileHeader.LogSweepMode = lineValue;
 			        }
 
 			        if (lineString.Contains("Sweep Trigger:"))
 			        {
-				        logFileHeader.LogSweepTrigger = tmpSub;
+				        logFileHeader.LogSweepTrigger = lineValue;
 			        }
 
 			        if (lineString.Contains("Limit Condition:"))
 			        {
-				        logFileHeader.LogLimitCondition = tmpSub;
+				        logFileHeader.LogLimitCondition = lineValue;
 			        }
 
 			        if (lineString.Contains("Limit Action:"))
 			        {
-				        logFileHeader.LogLimitAction = tmpSub;
+				        logFileHeader.LogLimitAction = lineValue;
 			        }
 
 			        if (lineString.Contains("Limit Units:"))
 			        {
-				        logFileHeader.LogLimitUnits = tmpSub;
+				        logFileHeader.LogLimitUnits = lineValue;
 			        }
 
 			        // The offset line must come before "Limit1:". It replaces Limit1 with a fresh
@@ -1134,7 +1134,7 @@ namespace SoldaNex.Models
 			        if (lineString.Contains("Limit1 Offset:"))
 			        {
 				        logFileHeader.Limit1 = new LimitPattern();
-				        ((LimitPattern)logFileHeader.Limit1).Offset=tmpSub.ConvertStringToDouble();
+				        ((LimitPattern)logFileHeader.Limit1).Offset=lineValue.ConvertStringToDouble();
 
 			        }
 
@@ -1144,8 +1144,8 @@ namespace SoldaNex.Models
 			        if (lineString.Contains("Limit1:"))
 			        {
 				        logFileHeader.Limit1.Points = 1; // default for old style static limit
-				        logFileHeader.Limit1.Name = tmpSub;
-				        string[] fields = tmpSub.Split(',');
+				        logFileHeader.Limit1.Name = lineValue;
+				        string[] fields = lineValue.Split(',');
 				        logFileHeader.Limit1.Enabled = fields[0].ToUpper().Contains("ON");
 				        ((LimitPattern)logFileHeader.Limit1).Type = LimitPatternType.Line;
 
@@ -1225,7 +1225,7 @@ namespace SoldaNex.Models
 			        if (lineString.Contains("Limit2 Offset:"))
 			        {
 				        logFileHeader.Limit2 = new LimitPattern();
-				        ((LimitPattern)logFileHeader.Limit2).Offset=Convert.ToDouble(tmpSub, CultureInfo.InvariantCulture);
+				        ((LimitPattern)logFileHeader.Limit2).Offset=Convert.ToDouble(lineValue, CultureInfo.InvariantCulture);
 
 			        }
 
@@ -1234,8 +1234,8 @@ namespace SoldaNex.Models
 			        if (lineString.Contains("Limit2:"))
 			        {
 				        logFileHeader.Limit2.Points = 1; // default for old style static limit
-				        logFileHeader.Limit2.Name = tmpSub;
-				        string[] fields = tmpSub.Split(',');
+				        logFileHeader.Limit2.Name = lineValue;
+				        string[] fields = lineValue.Split(',');
 				        logFileHeader.Limit2.Enabled = fields[0].ToUpper().Contains("ON");
 				        ((LimitPattern)logFileHeader.Limit2).Type = LimitPatternType.Line;
 				        if(fields[1].Contains("Pattern")){
@@ -1304,7 +1304,7 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("Offset 75 Ohm:"))
 			        {
-				        string[] fields = tmpSub.Split(',');
+				        string[] fields = lineValue.Split(',');
 				        logFileHeader.Offset75Ohm.Enabled = fields[0].ToUpper().Contains("ON");
 				        string subString = fields[1].Replace("dBm", "");
 				        logFileHeader.Offset75Ohm.Level = new Level(subString.ConvertStringToDouble(),
@@ -1313,7 +1313,7 @@ namespace SoldaNex.Models
 
 			        if (lineString.Contains("Fixed Offset:"))
 			        {
-				        string[] fields = tmpSub.Split(',');
+				        string[] fields = lineValue.Split(',');
 				        logFileHeader.OffsetFixed.Enabled = fields[0].ToUpper().Contains("ON");
 				        if (logFileHeader.OffsetFixed.Enabled)
 				        {
@@ -1332,7 +1332,7 @@ namespace SoldaNex.Models
 			        // This must come before the table line, because each table point takes the
 			        // units set here.
 			        if (lineString.Contains("Offset Compensation Units:")
-			            && Enum.TryParse(tmpSub, out LevelUnits levelUnits2))
+			            && Enum.TryParse(lineValue, out LevelUnits levelUnits2))
 			        {
 				        logFileHeader.CompensationTable.LevelUnits = levelUnits2;
 			        }
@@ -1341,7 +1341,7 @@ namespace SoldaNex.Models
 			        // of 0 leaves the previous DataPoints and Filename untouched.
 			        if (lineString.Contains("Offset Compensation Table:"))
 			        {
-				        string[] fields = tmpSub.Split(',');
+				        string[] fields = lineValue.Split(',');
 				        logFileHeader.CompensationTable.Name = "Offset";
 				        logFileHeader.CompensationTable.Points = Convert.ToInt32(fields[1]);
 				        logFileHeader.CompensationTable.Enabled = false;
