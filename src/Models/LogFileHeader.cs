@@ -828,9 +828,9 @@ namespace SoldaNex.Models
 			        }
 
 			        if (lineString.Contains("Marker Units:")
-			            && Enum.TryParse(lineValue, out LevelUnits levelUnits1))
+			            && Enum.TryParse(lineValue, out LevelUnits markerLevelUnits))
 			        {
-				        logFileHeader.MarkerUnits = levelUnits1;
+				        logFileHeader.MarkerUnits = markerLevelUnits;
 			        }
 
 			        if (lineString.Contains("Trace Type:"))
@@ -843,10 +843,10 @@ namespace SoldaNex.Models
 			        if (lineString.Contains("Trace Units:"))
 			        {
 				        logFileHeader.DisplayUnit = LevelUnits.dBµV;
-				        if (Enum.TryParse(lineValue, out LevelUnits levelUnits))
+				        if (Enum.TryParse(lineValue, out LevelUnits traceLevelUnits))
 				        {
-					        logFileHeader.LogTraceUnits = levelUnits;
-					        logFileHeader.DisplayUnit = levelUnits;
+					        logFileHeader.LogTraceUnits = traceLevelUnits;
+					        logFileHeader.DisplayUnit = traceLevelUnits;
 				        }
 			        }
 
@@ -1332,9 +1332,9 @@ namespace SoldaNex.Models
 			        // This must come before the table line, because each table point takes the
 			        // units set here.
 			        if (lineString.Contains("Offset Compensation Units:")
-			            && Enum.TryParse(lineValue, out LevelUnits levelUnits2))
+			            && Enum.TryParse(lineValue, out LevelUnits compensationLevelUnits))
 			        {
-				        logFileHeader.CompensationTable.LevelUnits = levelUnits2;
+				        logFileHeader.CompensationTable.LevelUnits = compensationLevelUnits;
 			        }
 
 			        // The layout is "On/Off,count,filename" followed by count data lines. A count
