@@ -1009,10 +1009,10 @@ namespace SoldaNex.Models
 					        // Start and Stop Frequency must have been parsed on earlier lines,
 					        // because these are read here without a null check.
 					        double startFreq = logFileHeader.StartFrequency.Value;
-					        // This is the step between trace points, not a stop frequency.
+					        // This is the step between trace points.
 					        // Example: for 100 to 371 MHz the step is 271/271 = 1 MHz, so point j
 					        // sits at 100 + j MHz.
-					        double stopFreq = (logFileHeader.StopFrequency.Value - logFileHeader.StartFrequency.Value) / 271;
+					        double freqStep = (logFileHeader.StopFrequency.Value - logFileHeader.StartFrequency.Value) / 271;
 					        for (short j = 0; j < 271; j++)
 					        {
 						        i++;
@@ -1027,7 +1027,7 @@ namespace SoldaNex.Models
 							        pr?.IncrementSection();
 							        lineString = headerLines[i];
 						        }
-						        double frequency = startFreq + (stopFreq * j);
+						        double frequency = startFreq + (freqStep * j);
 						        logFileHeader.ReferenceTrace.Points.Add(new TracePoint(frequency, lineString.ConvertStringToDouble()));
 					        }
 				        }
@@ -1051,7 +1051,7 @@ namespace SoldaNex.Models
 					        // This needs Start and Stop Frequency from earlier header lines. The
 					        // step is (stop - start) / 271.
 					        double startFreq = logFileHeader.StartFrequency.Value;
-					        double stopFreq = (logFileHeader.StopFrequency.Value - logFileHeader.StartFrequency.Value) / 271;
+					        double freqStep = (logFileHeader.StopFrequency.Value - logFileHeader.StartFrequency.Value) / 271;
 					        for (short j = 0; j < 271; j++)
 					        {
 						        i++;
@@ -1065,7 +1065,7 @@ namespace SoldaNex.Models
 							        pr?.IncrementSection();
 							        lineString = headerLines[i];
 						        }
-						        double frequency = startFreq + (stopFreq * j);
+						        double frequency = startFreq + (freqStep * j);
 						        logFileHeader.viewTrace.Points.Add(new TracePoint(frequency, lineString.ConvertStringToDouble()));
 					        }
 				        }
