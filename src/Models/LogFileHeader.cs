@@ -702,7 +702,7 @@ namespace SoldaNex.Models
         #region Methods
         public static LogFileHeader LoadFromFile(string headerString, string filename, bool checkForStartRow = true, ProgressReporter pr = null)
         {
-	        bool items = false;
+	        bool foundItem = false;
 	        LogFileHeader logFileHeader = new LogFileHeader
 	        {
 		        Filename = filename,
@@ -738,7 +738,7 @@ namespace SoldaNex.Models
 				// after the first colon and before any second colon.
 				if (lineString != "" && lineString.Contains(":"))
 		        {
-			        items = true;
+			        foundItem = true;
 			        // A single trailing comma is removed before splitting.
 			        if (lineString.EndsWith(","))
 			        {
@@ -1372,7 +1372,7 @@ namespace SoldaNex.Models
 	        }
 
 			// If no "name: value" line was seen, the result is null, even when "##ST" was present.
-			if (items)
+			if (foundItem)
 			{
 				return logFileHeader;
 			}
