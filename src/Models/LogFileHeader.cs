@@ -889,8 +889,8 @@ namespace SoldaNex.Models
 				        logFileHeader.LogVideoFilter = lineValue;
 			        }
 
-			        // "VBW Track:" and "VBW Track Offset:" both contain "VBW:", so LogVideoFilter
-			        // is overwritten by these lines too.
+			        // "VBW Track:" and "VBW Track Offset:" do not contain "VBW:", so LogVideoFilter
+			        // is not overwritten by these lines.
 			        if (lineString.Contains("VBW Track:"))
 			        {
 				        string tmp = lineString.Replace("VBW Track:", "").TrimStart();
