@@ -83,11 +83,11 @@ namespace SoldaNex.Models
             // skips 1 more byte.
             if (Packing > 1)
             {
-                // Figure out if more bits need read.
-                var packingBitsCount = (Packing - count % Packing) % Packing;
+                // Figure out if more bytes need read.
+                var packingBytesCount = (Packing - count % Packing) % Packing;
 
-                // Read the bits to the end of the byte
-                base.ReadBytes(packingBitsCount);
+                // Read the bytes to the next boundary
+                base.ReadBytes(packingBytesCount);
             }
         }
 
