@@ -1141,8 +1141,8 @@ namespace SoldaNex.Models
                 occupiedBandwidthdBPrev = binReader.ReadDouble();
                 occupiedBandwidthdBEditMode = binReader.ReadByte();
                 occupiedBandwidthdBEditPos = binReader.ReadByte();
-                // There is no padding before the result strings. The four bytes before them take
-                // the offset from 112 to 114, so the shorts that follow stay 2-byte aligned.
+                // There is no padding before the result strings. The two bytes before them end at
+                // offset 98, so the shorts after the first string (at 114) stay 2-byte aligned.
                 channel_power = binReader.ReadBytes(16);
                 channel_power_m1x = binReader.ReadShort();
                 channel_power_m2x = binReader.ReadShort();
