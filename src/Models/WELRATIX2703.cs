@@ -1262,9 +1262,9 @@ namespace SoldaNex.Models
             string model = (is2703 ? "WELRATIX2703" : "WELRATIX1303");
             // Two "\r\n" line ends are needed, because LoadFile treats the header as ending at the
             // second line feed. The second line holds the checksum as decimal text.
-            string h = $"Setup file: {model} V01.57\r\n{checksum}\r\n";
-            // Passing h.Length writes one byte per character of the header string.
-            SetupBase.AddBytes(ref header, h, h.Length);
+            string headerText = $"Setup file: {model} V01.57\r\n{checksum}\r\n";
+            // Passing headerText.Length writes one byte per character of the header string.
+            SetupBase.AddBytes(ref header, headerText, headerText.Length);
             data.InsertRange(0, header);
             // The 8 trailing padding bytes come after the checksummed data and are not part of the
             // checksum.
