@@ -15,10 +15,10 @@ namespace SoldaNex.Models
             bool is2702 = false;
             bool is1302 = false;
 
-            WELRATIX2702 welraTix2702    = new();
+            WELRATIX2702 welratix2702    = new();
             // The file is loaded and converted before anything on disk is touched, so a bad
             // header, checksum or version throws and leaves the original file untouched.
-            WELRATIX2703.PARAMS_STRUCT params_struct2703 = ConvertTo2703(welraTix2702.LoadFile(filename, ref is2702, ref is1302));
+            WELRATIX2703.PARAMS_STRUCT params_struct2703 = ConvertTo2703(welratix2702.LoadFile(filename, ref is2702, ref is1302));
 
 
             // The backup name is chosen just before the move; File.Move throws if that name has
