@@ -77,13 +77,13 @@ namespace SoldaNex.Models
             // Hooks each added point so an edit to one point marks the whole marker set as
             // changed, and unhooks each removed point.
             if (e.NewItems != null)
-                foreach (MarkerPoint points in e.NewItems)
-                    points.PropertyChanged += MarkerPoint_PropertyChanged;
+                foreach (MarkerPoint point in e.NewItems)
+                    point.PropertyChanged += MarkerPoint_PropertyChanged;
 
             if (e.OldItems != null)
             {
-                foreach (MarkerPoint points in e.OldItems)
-                    points.PropertyChanged -= MarkerPoint_PropertyChanged;
+                foreach (MarkerPoint point in e.OldItems)
+                    point.PropertyChanged -= MarkerPoint_PropertyChanged;
                 // A removed point leaves nothing to flag it, so the removal itself marks the change.
                 HasChanged = true;
             }

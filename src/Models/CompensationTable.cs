@@ -64,13 +64,13 @@ namespace SoldaNex.Models
             // Hooks each added point so an edit to one point marks the table as changed, and
             // unhooks each removed point.
             if (e.NewItems != null)
-                foreach (DataPoint points in e.NewItems)
-                    points.PropertyChanged += DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.NewItems)
+                    point.PropertyChanged += DataPoint_PropertyChanged;
 
             if (e.OldItems != null)
             {
-                foreach (DataPoint points in e.OldItems)
-                    points.PropertyChanged -= DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.OldItems)
+                    point.PropertyChanged -= DataPoint_PropertyChanged;
                 // A removed point leaves nothing to flag it, so the removal itself marks the change.
                 HasChanged = true;
             }

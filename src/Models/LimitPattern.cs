@@ -71,13 +71,13 @@ namespace SoldaNex.Models
         private void DataPoints_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.NewItems != null)
-                foreach (DataPoint points in e.NewItems)
-                    points.PropertyChanged += DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.NewItems)
+                    point.PropertyChanged += DataPoint_PropertyChanged;
 
             if (e.OldItems != null)
             {
-                foreach (DataPoint points in e.OldItems)
-                    points.PropertyChanged -= DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.OldItems)
+                    point.PropertyChanged -= DataPoint_PropertyChanged;
                 // A removed point leaves nothing to flag it, so the removal itself marks the change.
                 HasChanged = true;
             }
