@@ -181,7 +181,7 @@ namespace SoldaNex.Models
             // Loads a marker set from file text. With import false the text must follow the device
             // layout this class writes. With import true it must be one ascending frequency per
             // line, each from 1 to 6000.
-            bool frequency = true;
+            bool firstHalf = true;
             ChannelMarker channelMarker = new ChannelMarker();
             channelMarker.Filename = filename;
             channelMarker.New = false;
@@ -218,8 +218,8 @@ namespace SoldaNex.Models
                                     throw new Exception(Properties.Resources.ErrorInvalidChannelMarkerFile);
                                 }
 
-                                // The second helf is the first number, so keep in frequencyList.
-                                if (!frequency)
+                                // The second half is the first number, so keep in frequencyList.
+                                if (!firstHalf)
                                 {
                                     frequencyList.Add(pointFrequency);
                                 }
@@ -257,7 +257,7 @@ namespace SoldaNex.Models
                     }
 
                     // Flip flop from each iteration to toggle which half we are appending the frequencyList.
-                    frequency = frequency ? false : true;
+                    firstHalf = firstHalf ? false : true;
                 }
 
                 // Subtract 1 for the number of points. Since we need to have 2 entries per
