@@ -201,14 +201,14 @@ namespace SoldaNex.Models
                 {
                     if (dataLines[i] != "")
                     {
-                        string[] dataPoints = dataLines[i].Split(',');
+                        string[] fields = dataLines[i].Split(',');
 
-                        if (dataPoints.Length >= 1)
+                        if (fields.Length >= 1)
                         {
                             // Only the first column is parsed, with the invariant culture it is
                             // written in, and the level column is ignored. An unparsable value
                             // throws a FormatException.
-                            double pointFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
+                            double pointFrequency = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);
 
                             if (!import)
                             {

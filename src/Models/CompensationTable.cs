@@ -269,13 +269,13 @@ namespace SoldaNex.Models
                 compensationTable.Points = dataLines.Length;
                 for (int i = 0; i < dataLines.Length; ++i)
                 {
-                    string[] dataPoints = dataLines[i].Split(',');
+                    string[] fields = dataLines[i].Split(',');
 
                     //  Should always be 2 points now that we removed the unecessary 1 from channel makers.
-                    if (dataPoints.Length > 1)
+                    if (fields.Length > 1)
                     {
-                        double lineFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
-                        double lineLevel = Convert.ToDouble(dataPoints[1], CultureInfo.InvariantCulture);
+                        double lineFrequency = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);
+                        double lineLevel = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
 
                         if (import)
                         {

@@ -280,15 +280,15 @@ namespace SoldaNex.Models
             limitPattern.Points = dataLines.Length;
             for (int i = 0; i < dataLines.Length; ++i)
             {
-                string[] dataPoints = dataLines[i].Split(',');
+                string[] fields = dataLines[i].Split(',');
 
-                if (dataPoints.Length < 2)
+                if (fields.Length < 2)
                 {
                     throw new Exception(Properties.Resources.LimitPatternFileNotValid);
                 }
 
-                double lineFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
-                double lineLevel = Convert.ToDouble(dataPoints[1], CultureInfo.InvariantCulture);
+                double lineFrequency = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);
+                double lineLevel = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
 
                 if (import)
                 {
