@@ -185,7 +185,7 @@ namespace SoldaNex.Models
 
             for (int i = 0; i < DataPoints.Count; ++i)
             {
-                bool branching = false;
+                bool swapped = false;
 
                 for (int b = 0; b < DataPoints.Count - 1; ++b)
                 {
@@ -208,11 +208,11 @@ namespace SoldaNex.Models
                         DataPoints[b].Frequency.IsFixed = tmp_fixed;
                         DataPoints[b].Level.Value = tmp_value;
 
-                        branching = true;
+                        swapped = true;
                     }
                 }
 
-                if (branching == false)
+                if (swapped == false)
                 {
                     break;
                 }
