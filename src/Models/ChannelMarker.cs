@@ -131,7 +131,6 @@ namespace SoldaNex.Models
             // -80 to 20, followed by a NaN point that breaks the line before the next marker.
             get
             {
-                LimitPatternLimits Limits = new LimitPatternLimits();
                 ObservableCollection<OxyPlot.DataPoint> MarkerPoints = new ObservableCollection<OxyPlot.DataPoint>();
 
                 foreach (MarkerPoint y in DataPoints)
