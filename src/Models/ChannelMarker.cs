@@ -131,16 +131,16 @@ namespace SoldaNex.Models
             // -80 to 20, followed by a NaN point that breaks the line before the next marker.
             get
             {
-                ObservableCollection<OxyPlot.DataPoint> MarkerPoints = new ObservableCollection<OxyPlot.DataPoint>();
+                ObservableCollection<OxyPlot.DataPoint> markerPoints = new ObservableCollection<OxyPlot.DataPoint>();
 
-                foreach (MarkerPoint y in DataPoints)
+                foreach (MarkerPoint point in DataPoints)
                 {
-                    MarkerPoints.Add(new OxyPlot.DataPoint(y.Frequency.Value, -80));
-                    MarkerPoints.Add(new OxyPlot.DataPoint(y.Frequency.Value, 20));
-                    MarkerPoints.Add(new OxyPlot.DataPoint(y.Frequency.Value, double.NaN));
+                    markerPoints.Add(new OxyPlot.DataPoint(point.Frequency.Value, -80));
+                    markerPoints.Add(new OxyPlot.DataPoint(point.Frequency.Value, 20));
+                    markerPoints.Add(new OxyPlot.DataPoint(point.Frequency.Value, double.NaN));
                 }
 
-                return MarkerPoints;
+                return markerPoints;
             }
         }
 
