@@ -1,10 +1,10 @@
 namespace SoldaNex.Models;
 
+/// <summary>
+/// Shared contract for an instrument link; callers check IsOpen before reading or writing.
+/// </summary>
 public interface IConnection
 {
-    /// <summary>
-    /// Shared contract for an instrument link; callers check IsOpen before reading or writing.
-    /// </summary>
     bool IsOpen { get; }
     int BytesToRead { get; }
     string ConnectionInfo { get; }
