@@ -431,14 +431,12 @@ namespace SoldaNex.Models
             // returns false.
             if (filenameExtension == ".xml")
             {
-                string xml = SerializeToXml(this);
-                File.WriteAllText(filename, xml);
+                File.WriteAllText(filename, SerializeToXml(this));
                 return true;
             }
             else if (filenameExtension == ".json")
             {
-                string json = SerializeToJson(this);
-                File.WriteAllText(filename, json);
+                File.WriteAllText(filename, SerializeToJson(this));
                 return true;
             }
 
