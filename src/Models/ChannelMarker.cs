@@ -77,13 +77,13 @@ namespace SoldaNex.Models
             // Hooks each added point so an edit to one point marks the whole marker set as
             // changed, and unhooks each removed point.
             if (e.NewItems != null)
-                foreach (MarkerPoint points in e.NewItems)
-                    points.PropertyChanged += MarkerPoint_PropertyChanged;
+                foreach (MarkerPoint point in e.NewItems)
+                    point.PropertyChanged += MarkerPoint_PropertyChanged;
 
             if (e.OldItems != null)
             {
-                foreach (MarkerPoint points in e.OldItems)
-                    points.PropertyChanged -= MarkerPoint_PropertyChanged;
+                foreach (MarkerPoint point in e.OldItems)
+                    point.PropertyChanged -= MarkerPoint_PropertyChanged;
                 // A removed point leaves nothing to flag it, so the removal itself marks the change.
                 HasChanged = true;
             }
@@ -131,17 +131,16 @@ namespace SoldaNex.Models
             // -80 to 20, followed by a NaN point that breaks the line before the next marker.
             get
             {
-                LimitPatternLimits Limits = new LimitPatternLimits();
-                ObservableCollection<OxyPlot.DataPoint> MarkerPoints = new ObservableCollection<OxyPlot.DataPoint>();
+                ObservableCollection<OxyPlot.DataPoint> markerPoints = new ObservableCollection<OxyPlot.DataPoint>();
 
-                foreach (MarkerPoint y in DataPoints)
+                foreach (MarkerPoint point in DataPoints)
                 {
-                    MarkerPoints.Add(new OxyPlot.DataPoint(y.Frequency.Value, -80));
-                    MarkerPoints.Add(new OxyPlot.DataPoint(y.Frequency.Value, 20));
-                    MarkerPoints.Add(new OxyPlot.DataPoint(y.Frequency.Value, double.NaN));
+                    markerPoints.Add(new OxyPlot.DataPoint(point.Frequency.Value, -80));
+                    markerPoints.Add(new OxyPlot.DataPoint(point.Frequency.Value, 20));
+                    markerPoints.Add(new OxyPlot.DataPoint(point.Frequency.Value, double.NaN));
                 }
 
-                return MarkerPoints;
+                return markerPoints;
             }
         }
 
@@ -181,7 +180,7 @@ namespace SoldaNex.Models
             // Loads a marker set from file text. With import false the text must follow the device
             // layout this class writes. With import true it must be one ascending frequency per
             // line, each from 1 to 6000.
-            bool frequency = true;
+            bool firstHalf = true;
             ChannelMarker channelMarker = new ChannelMarker();
             channelMarker.Filename = filename;
             channelMarker.New = false;
@@ -201,14 +200,14 @@ namespace SoldaNex.Models
                 {
                     if (dataLines[i] != "")
                     {
-                        string[] dataPoints = dataLines[i].Split(',');
+                        string[] fields = dataLines[i].Split(',');
 
-                        if (dataPoints.Length >= 1)
+                        if (fields.Length >= 1)
                         {
                             // Only the first column is parsed, with the invariant culture it is
                             // written in, and the level column is ignored. An unparsable value
                             // throws a FormatException.
-                            double pointFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
+                            double pointFrequency = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);
 
                             if (!import)
                             {
@@ -218,8 +217,8 @@ namespace SoldaNex.Models
                                     throw new Exception(Properties.Resources.ErrorInvalidChannelMarkerFile);
                                 }
 
-                                // The second helf is the first number, so keep in frequencyList.
-                                if (!frequency)
+                                // The second half is the first number, so keep in frequencyList.
+                                if (!firstHalf)
                                 {
                                     frequencyList.Add(pointFrequency);
                                 }
@@ -257,7 +256,7 @@ namespace SoldaNex.Models
                     }
 
                     // Flip flop from each iteration to toggle which half we are appending the frequencyList.
-                    frequency = frequency ? false : true;
+                    firstHalf = firstHalf ? false : true;
                 }
 
                 // Subtract 1 for the number of points. Since we need to have 2 entries per
@@ -423,14 +422,12 @@ namespace SoldaNex.Models
             // The extension match is case-sensitive, so ".XML" writes nothing and returns false.
             if (filenameExtension == ".xml")
             {
-                string xml = SerializeToXml(this);
-                File.WriteAllText(filename, xml);
+                File.WriteAllText(filename, SerializeToXml(this));
                 return true;
             }
             else if (filenameExtension == ".json")
             {
-                string json = SerializeToJson(this);
-                File.WriteAllText(filename, json);
+                File.WriteAllText(filename, SerializeToJson(this));
                 return true;
             }
 

@@ -64,13 +64,13 @@ namespace SoldaNex.Models
             // Hooks each added point so an edit to one point marks the table as changed, and
             // unhooks each removed point.
             if (e.NewItems != null)
-                foreach (DataPoint points in e.NewItems)
-                    points.PropertyChanged += DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.NewItems)
+                    point.PropertyChanged += DataPoint_PropertyChanged;
 
             if (e.OldItems != null)
             {
-                foreach (DataPoint points in e.OldItems)
-                    points.PropertyChanged -= DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.OldItems)
+                    point.PropertyChanged -= DataPoint_PropertyChanged;
                 // A removed point leaves nothing to flag it, so the removal itself marks the change.
                 HasChanged = true;
             }
@@ -185,7 +185,7 @@ namespace SoldaNex.Models
 
             for (int i = 0; i < DataPoints.Count; ++i)
             {
-                bool branching = false;
+                bool swapped = false;
 
                 for (int b = 0; b < DataPoints.Count - 1; ++b)
                 {
@@ -208,11 +208,11 @@ namespace SoldaNex.Models
                         DataPoints[b].Frequency.IsFixed = tmp_fixed;
                         DataPoints[b].Level.Value = tmp_value;
 
-                        branching = true;
+                        swapped = true;
                     }
                 }
 
-                if (branching == false)
+                if (swapped == false)
                 {
                     break;
                 }
@@ -269,13 +269,13 @@ namespace SoldaNex.Models
                 compensationTable.Points = dataLines.Length;
                 for (int i = 0; i < dataLines.Length; ++i)
                 {
-                    string[] dataPoints = dataLines[i].Split(',');
+                    string[] fields = dataLines[i].Split(',');
 
                     //  Should always be 2 points now that we removed the unecessary 1 from channel makers.
-                    if (dataPoints.Length > 1)
+                    if (fields.Length > 1)
                     {
-                        double lineFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
-                        double lineLevel = Convert.ToDouble(dataPoints[1], CultureInfo.InvariantCulture);
+                        double lineFrequency = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);
+                        double lineLevel = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
 
                         if (import)
                         {
@@ -439,14 +439,12 @@ namespace SoldaNex.Models
             // returns false.
             if (filenameExtension == ".xml")
             {
-                string xml = SerializeToXml(this);
-                File.WriteAllText(filename, xml);
+                File.WriteAllText(filename, SerializeToXml(this));
                 return true;
             }
             else if (filenameExtension == ".json")
             {
-                string json = SerializeToJson(this);
-                File.WriteAllText(filename, json);
+                File.WriteAllText(filename, SerializeToJson(this));
                 return true;
             }
 

@@ -71,13 +71,13 @@ namespace SoldaNex.Models
         private void DataPoints_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.NewItems != null)
-                foreach (DataPoint points in e.NewItems)
-                    points.PropertyChanged += DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.NewItems)
+                    point.PropertyChanged += DataPoint_PropertyChanged;
 
             if (e.OldItems != null)
             {
-                foreach (DataPoint points in e.OldItems)
-                    points.PropertyChanged -= DataPoint_PropertyChanged;
+                foreach (DataPoint point in e.OldItems)
+                    point.PropertyChanged -= DataPoint_PropertyChanged;
                 // A removed point leaves nothing to flag it, so the removal itself marks the change.
                 HasChanged = true;
             }
@@ -203,7 +203,7 @@ namespace SoldaNex.Models
 
             for (int i = 0; i < DataPoints.Count; ++i)
             {
-                bool branching = false;
+                bool swapped = false;
 
                 for (int b = 0; b < DataPoints.Count - 1; ++b)
                 {
@@ -222,11 +222,11 @@ namespace SoldaNex.Models
                         DataPoints[b].Frequency.IsFixed = tmp_fixed;
                         DataPoints[b].Level.Value = tmp_value;
 
-                        branching = true;
+                        swapped = true;
                     }
                 }
 
-                if (branching == false)
+                if (swapped == false)
                 {
                     break;
                 }
@@ -280,15 +280,15 @@ namespace SoldaNex.Models
             limitPattern.Points = dataLines.Length;
             for (int i = 0; i < dataLines.Length; ++i)
             {
-                string[] dataPoints = dataLines[i].Split(',');
+                string[] fields = dataLines[i].Split(',');
 
-                if (dataPoints.Length < 2)
+                if (fields.Length < 2)
                 {
                     throw new Exception(Properties.Resources.LimitPatternFileNotValid);
                 }
 
-                double lineFrequency = Convert.ToDouble(dataPoints[0], CultureInfo.InvariantCulture);
-                double lineLevel = Convert.ToDouble(dataPoints[1], CultureInfo.InvariantCulture);
+                double lineFrequency = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);
+                double lineLevel = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
 
                 if (import)
                 {
@@ -431,14 +431,12 @@ namespace SoldaNex.Models
             // returns false.
             if (filenameExtension == ".xml")
             {
-                string xml = SerializeToXml(this);
-                File.WriteAllText(filename, xml);
+                File.WriteAllText(filename, SerializeToXml(this));
                 return true;
             }
             else if (filenameExtension == ".json")
             {
-                string json = SerializeToJson(this);
-                File.WriteAllText(filename, json);
+                File.WriteAllText(filename, SerializeToJson(this));
                 return true;
             }
 
