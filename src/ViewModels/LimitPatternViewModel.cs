@@ -585,17 +585,17 @@ namespace SoldaNex.ViewModels
         /// </summary>
         private void BuildPlotModel()
         {
-            OxyColor color = OxyColor.FromRgb(255, 0, 0);
-            OxyColor color2 = OxyColor.FromRgb(255, 255, 255);
-            OxyColor color3 = OxyColor.FromRgb(37, 37, 37);
+            OxyColor red = OxyColor.FromRgb(255, 0, 0);
+            OxyColor white = OxyColor.FromRgb(255, 255, 255);
+            OxyColor dark = OxyColor.FromRgb(37, 37, 37);
 
             PlotModel newPlotModel = new PlotModel
             {
-                PlotAreaBorderColor = color2,
-                Legends = { new OxyPlot.Legends.Legend { TextColor = color2 } },
+                PlotAreaBorderColor = white,
+                Legends = { new OxyPlot.Legends.Legend { TextColor = white } },
                 Title = Resources.LimitPattern,
-                TextColor = color2,
-                Background = color3
+                TextColor = white,
+                Background = dark
             };
 
             double start = LimitPattern.StartFrequency.Value;
@@ -607,8 +607,8 @@ namespace SoldaNex.ViewModels
                 Maximum = stop,
                 Minimum = start,
                 Title = FrequencyColumnHeading,
-                TextColor = color2,
-                TicklineColor = color2
+                TextColor = white,
+                TicklineColor = white
             };
 
             oxyPlotYAxis = new LinearAxis
@@ -617,12 +617,12 @@ namespace SoldaNex.ViewModels
                 Maximum = LimitPattern.Limits.MaxLevel,
                 Minimum = LimitPattern.Limits.MinLevel,
                 Title = LevelColumnHeading,
-                TextColor = color2,
-                TicklineColor = color2
+                TextColor = white,
+                TicklineColor = white
             };
 
-            oxyPlotXAxis.TitleColor = color2;
-            oxyPlotYAxis.TitleColor = color2;
+            oxyPlotXAxis.TitleColor = white;
+            oxyPlotYAxis.TitleColor = white;
 
             newPlotModel.Axes.Add(oxyPlotYAxis);
             newPlotModel.Axes.Add(oxyPlotXAxis);
@@ -632,12 +632,12 @@ namespace SoldaNex.ViewModels
                 // For moving points, we want to disable interpolation, as OxyPlot seems to get a little confused when the plotted data
                 // changes quickly
                 Title = Resources.LimitPattern,
-                Color = color,
+                Color = red,
                 CanTrackerInterpolatePoints = false,
                 LineStyle = LineStyle.Solid,
-                Background = color3,
+                Background = dark,
                 MarkerType = MarkerType.Circle,
-                MarkerStroke = color,
+                MarkerStroke = red,
                 TrackerFormatString = "{0}\r\n{1}: {2:#.###}\r\n{3}: {4:#.#}\r\n(Ctrl + Drag to move)"
             };
 
