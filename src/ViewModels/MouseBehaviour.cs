@@ -62,10 +62,10 @@ namespace SoldaNex.ViewModels
         {
             // The position is relative to the image's top-left corner, in device-independent
             // units, so it can be compared directly with ActualWidth and ActualHeight.
-            System.Windows.Point pointRelativeToButton =
+            System.Windows.Point pointRelativeToImage =
                          mouseEventArgs.GetPosition(this.AssociatedObject);
-            this.MouseX = pointRelativeToButton.X;
-            this.MouseY = pointRelativeToButton.Y;
+            this.MouseX = pointRelativeToImage.X;
+            this.MouseY = pointRelativeToImage.Y;
             // Size is refreshed on each move so a resized image still reports matching bounds;
             // until the first move all four values stay 0.
             this.Height = this.AssociatedObject.ActualHeight;
