@@ -10,25 +10,25 @@ namespace SoldaNex.ViewModels
     {
 
         readonly Action<object?> _execute;
-        Func<object?, bool>? _func = null;
+        Func<object?, bool>? _canExecute = null;
 
 
         public RelayCommand(Action<object?> action, Func<object?, bool> canExecute)
         {
             _execute = action;
-            _func = canExecute;
+            _canExecute = canExecute;
 
         }
 
         public RelayCommand(Action<object?> execute)
         {
             _execute = execute;
-            _func = null;
+            _canExecute = null;
         }
 
         ~RelayCommand()
         {
-            _func = null;
+            _canExecute = null;
         }
 
 
@@ -48,7 +48,7 @@ namespace SoldaNex.ViewModels
         public bool CanExecute(object? parameter)
         {
             // Without a predicate the command can always run.
-            if (_func == null)
+            if (_canExecute == null)
             {
                 return true;
             }
@@ -58,11 +58,11 @@ namespace SoldaNex.ViewModels
                 // unchanged.
                 if (parameter == null && typeof(object).IsValueType)
                 {
-                    return _func(null);
+                    return _canExecute(null);
                 }
                 else
                 {
-                    return _func(parameter);
+                    return _canExecute(parameter);
                 }
             }
         }
