@@ -961,7 +961,7 @@ namespace SoldaNex.ViewModels
         {
             try
             {
-                OpenFileDialogViewModel folderBrowser = new OpenFileDialogViewModel()
+                OpenFileDialogViewModel openFileDialog = new OpenFileDialogViewModel()
                 {
                     Title = "Select Files to upgrade ...",
                     FileName = "",
@@ -969,9 +969,9 @@ namespace SoldaNex.ViewModels
                     Multiselect = true,
                 };
 
-                if (folderBrowser.Show(Dialogs))
+                if (openFileDialog.Show(Dialogs))
                 {
-                    string[] paths = folderBrowser.FileNames;
+                    string[] paths = openFileDialog.FileNames;
                     string status = Upgrade2702To2703Files(paths);
 
                     new MessageBoxViewModel(status, "Upgrade Finished")
