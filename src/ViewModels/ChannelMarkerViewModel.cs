@@ -109,13 +109,13 @@ namespace SoldaNex.ViewModels
 
         public static void ChannelMarkerViewModelFromFile(MainWindowViewModel mainVM)
         {
-            string folderName = GetFolderPath(mainVM, FolderName);
+            string folderPath = GetFolderPath(mainVM, FolderName);
             OpenFileDialogViewModel viewModel = new OpenFileDialogViewModel()
             {
                 Title = Properties.Resources.ChannelMarkerOpenFileHeading,
                 Filter = BuildSaveFileFilterPattern,
                 Multiselect = false,
-                InitialDirectory = folderName,
+                InitialDirectory = folderPath,
             };
 
             if (viewModel.Show(mainVM.Dialogs))
