@@ -98,10 +98,10 @@ namespace SoldaNex.ViewModels
 			{
 				Title = Resources.CompensationTableNewTitle,
 				OnOk = sender => {
-					CompensationTableViewModel p = new(sender.Name, sender.StartFrequency, sender.StopFrequency, sender.FrequencyUnits, sender.Level, sender.Points, true, mainVM);
+					CompensationTableViewModel viewModel = new(sender.Name, sender.StartFrequency, sender.StopFrequency, sender.FrequencyUnits, sender.Level, sender.Points, true, mainVM);
 					sender.Close();
 
-					mainVM.AddTab(p);
+					mainVM.AddTab(viewModel);
 				},
 				OnCancel = sender => {
 					sender.Close();
@@ -132,10 +132,10 @@ namespace SoldaNex.ViewModels
 			bool result = openFiledialog.Show(mainVM.Dialogs);
 			if (result)
 			{
-				CompensationTableViewModel p = CompensationTableViewModelFromFile(openFiledialog.FileName, mainVM);
-				if (p is not null)
+				CompensationTableViewModel viewModel = CompensationTableViewModelFromFile(openFiledialog.FileName, mainVM);
+				if (viewModel is not null)
 				{
-					mainVM.AddTab(p);
+					mainVM.AddTab(viewModel);
 				}
 			}
 		}
