@@ -129,8 +129,7 @@ namespace SoldaNex.ViewModels
 				InitialDirectory = folder
 			};
 
-			bool result = openFiledialog.Show(mainVM.Dialogs);
-			if (result)
+			if (openFiledialog.Show(mainVM.Dialogs))
 			{
 				CompensationTableViewModel viewModel = CompensationTableViewModelFromFile(openFiledialog.FileName, mainVM);
 				if (viewModel is not null)

@@ -300,10 +300,9 @@ namespace SoldaNex.ViewModels
                 Multiselect = false,
                 InitialDirectory = iniDir,
             };
-            bool? results = openVM.Show(mainVM.Dialogs);
 
-            // Only a confirmed choice imports; a cancelled or null result leaves the dialog open.
-            if (results == true)
+            // Only a confirmed choice imports; a cancelled one leaves the dialog open.
+            if (openVM.Show(mainVM.Dialogs))
             {
                 switch (fileType)
                 {

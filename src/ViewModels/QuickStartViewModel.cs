@@ -45,8 +45,7 @@ namespace SoldaNex.ViewModels
         {
             try
             {
-                QuickStartViewModel quickStartVM = new QuickStartViewModel(mainVM);
-                return quickStartVM;
+                return new QuickStartViewModel(mainVM);
             }
             catch (Exception e)
             {
