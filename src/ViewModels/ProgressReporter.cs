@@ -91,7 +91,7 @@ namespace SoldaNex.ViewModels
 
             // Whole stages done plus the fraction of the current one, over total, truncated to an
             // int. Example: total 4, current 1, section 3 of 6 gives (1 + 0.5) / 4 * 100 = 37.
-            Progress = (int)(((double)current + percentSection) / total * 100);
+            Progress = (int)((current + percentSection) / total * 100);
         }
 
         public void SetSectionTotal(int sectionTotal)
