@@ -28,19 +28,19 @@ namespace SoldaNex.ViewModels
         public string Error => "";
         internal bool ValidItem(string propertyName, ref List<string> errorMessages, string path)
         {
-            bool v = true;
+            bool valid = true;
             // Anything other than an empty string, null included, counts as an error and is added
             // to errorMessages with path in front.
             string error = this[propertyName];
             if (error != "")
             {
-                v = false;
+                valid = false;
                 errorMessages.Add(path + error);
                 // Raising PropertyChanged makes bindings re-read the invalid field; it can also
                 // reach ViewModel_PropertyChanged.
                 OnPropertyChanged(propertyName);
             }
-            return v;
+            return valid;
         }
         public virtual bool GetIsValid(ref List<string> ErrorMessages, string path, int number = 0)
         {
