@@ -568,11 +568,11 @@ namespace SoldaNex.ViewModels
             {
                 MarkerPointViewModel point = Points[SelectedRow];
                 MarkerPointViewModel newPoint = point.Clone();
-                MarkerPointViewModel lastPoint = Points[SelectedRow - 1];
+                MarkerPointViewModel previousPoint = Points[SelectedRow - 1];
                 newPoint.FrequencyIsFixed = false;
                 // The new row sits halfway between its neighbours: 100 and 200 give 150. Frequency
                 // is unfixed so it can be edited.
-                newPoint.FrequencyValue = ((lastPoint.FrequencyValue + point.FrequencyValue) / 2);
+                newPoint.FrequencyValue = ((previousPoint.FrequencyValue + point.FrequencyValue) / 2);
                 Points.Insert(SelectedRow, newPoint);
                 // Inserted at the same index in the model so the two lists stay aligned.
                 this.channelMarker.DataPoints.Insert(SelectedRow, newPoint.Point);
