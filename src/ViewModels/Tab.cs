@@ -25,7 +25,7 @@ namespace SoldaNex.ViewModels
         public event AddNewTabHandler? AddNewTab;
         public ObservableCollection<IDialogViewModel> Dialogs => mainVM.Dialogs;
 
-        // ValidationErrorMesage
+        // ValidationErrorMessage
         private string validationErrorMessage;
         public string ValidationErrorMessage
         {
