@@ -207,7 +207,7 @@ namespace SoldaNex.ViewModels
         }
 
         /// <summary>
-        /// The row commands' CanExecute rechecks whether the shifted levels stay in range.
+        /// The level shift command's CanExecute rechecks whether the shifted levels stay in range.
         /// </summary>
         public double LevelShift
         {
