@@ -195,8 +195,8 @@ namespace SoldaNex.ViewModels
 			try
 			{
 				List<string> errors = new List<string>();
-				string index = "";
-				GetIsValid(ref errors, index);
+				string path = "";
+				GetIsValid(ref errors, path);
 				string message = "";
 				foreach (string s in errors)
 				{
