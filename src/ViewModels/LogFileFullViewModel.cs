@@ -294,7 +294,6 @@ namespace SoldaNex.ViewModels
             }
             set
             {
-                _ = logFile;
                 logFile = value;
                 if (logFile != null)
                 {
@@ -624,13 +623,11 @@ namespace SoldaNex.ViewModels
         private PlotModel PlotModelAddTraces(PlotModel model, bool print = false)
         {
             LineSeries screenSeries = maxLevelTraceSeries;
-            _ = oxyWhite;
             OxyColor back = oxyBackGround;
             int cnt = 0;
 
             if (print)
             {
-                _ = oxyBackGround;
                 back = oxyWhite;
             }
 
