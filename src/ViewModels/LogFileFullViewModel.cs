@@ -499,7 +499,7 @@ namespace SoldaNex.ViewModels
             if (Application.Current != null)
             {
                 // build the max level trace in a separate thread
-                System.Threading.Thread T1 = new(() =>
+                System.Threading.Thread thread = new(() =>
                 {
                     logFile.BuildMaxLevelTrace();
                     if (logFile.MaxLevelTraceLoaded)
@@ -510,8 +510,8 @@ namespace SoldaNex.ViewModels
                     }
                 });
 
-                T1.SetApartmentState(System.Threading.ApartmentState.STA);
-                T1.Start();
+                thread.SetApartmentState(System.Threading.ApartmentState.STA);
+                thread.Start();
             }
             else
             {
