@@ -184,18 +184,18 @@ namespace SoldaNex.ViewModels
             try
             {
                 Filename = Path.GetFileNameWithoutExtension(filename);
-                string srFile = File.ReadAllText(filename);
+                string fileText = File.ReadAllText(filename);
 
                 // The header text lies between "##ST" and "##EN"; the body runs from "##EN" to the
                 // end of the file.
-                if (srFile.Contains("##EN") && srFile.Contains("##ST"))
+                if (fileText.Contains("##EN") && fileText.Contains("##ST"))
                 {
-                    int st = srFile.IndexOf("##ST");
-                    int en = srFile.IndexOf("##EN");
+                    int st = fileText.IndexOf("##ST");
+                    int en = fileText.IndexOf("##EN");
 
-                    Models.LogFileHeader header = Models.LogFileHeader.LoadFromFile(srFile[st..en], filename, true, pr);
+                    Models.LogFileHeader header = Models.LogFileHeader.LoadFromFile(fileText[st..en], filename, true, pr);
 
-                    string body = srFile[en..];
+                    string body = fileText[en..];
                     pr?.Increment();
 
                     switch (header.Type)
@@ -204,7 +204,7 @@ namespace SoldaNex.ViewModels
                             var fileBytes = File.ReadAllBytes(filename);
                             // The screen image is taken from the raw bytes, starting 6 characters
                             // after "##EN"; this assumes one byte per character up to that point.
-                            Models.LogFileScreen logFileScreen = new(header, srFile, fileBytes, en + 6, pr);
+                            Models.LogFileScreen logFileScreen = new(header, fileText, fileBytes, en + 6, pr);
                             tab = new LogFileScreenViewModel(logFileScreen, mainVM);
                             break;
                         case Models.LogFileType.Peak_Level:
