@@ -294,7 +294,6 @@ namespace SoldaNex.ViewModels
             }
             set
             {
-                _ = logFile;
                 logFile = value;
                 if (logFile != null)
                 {
@@ -500,7 +499,7 @@ namespace SoldaNex.ViewModels
             if (Application.Current != null)
             {
                 // build the max level trace in a separate thread
-                System.Threading.Thread T1 = new(() =>
+                System.Threading.Thread thread = new(() =>
                 {
                     logFile.BuildMaxLevelTrace();
                     if (logFile.MaxLevelTraceLoaded)
@@ -511,8 +510,8 @@ namespace SoldaNex.ViewModels
                     }
                 });
 
-                T1.SetApartmentState(System.Threading.ApartmentState.STA);
-                T1.Start();
+                thread.SetApartmentState(System.Threading.ApartmentState.STA);
+                thread.Start();
             }
             else
             {
@@ -624,13 +623,11 @@ namespace SoldaNex.ViewModels
         private PlotModel PlotModelAddTraces(PlotModel model, bool print = false)
         {
             LineSeries screenSeries = maxLevelTraceSeries;
-            _ = oxyWhite;
             OxyColor back = oxyBackGround;
             int cnt = 0;
 
             if (print)
             {
-                _ = oxyBackGround;
                 back = oxyWhite;
             }
 
