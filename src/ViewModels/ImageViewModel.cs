@@ -32,13 +32,13 @@ namespace SoldaNex.ViewModels
         {
             // The default folder is resolved before the dialog is built, so the picker opens in
             // the images folder.
-            string InitialDirecotry = GetFolderPath(mainVM, FolderName);
+            string initialDirectory = GetFolderPath(mainVM, FolderName);
             OpenFileDialogViewModel fileDialog = new OpenFileDialogViewModel
             {
                 Title = Properties.Resources.TraceOpenFileHeading,
                 Filter = BuildSaveFileFilterPattern,
                 Multiselect = false,
-                InitialDirectory = InitialDirecotry
+                InitialDirectory = initialDirectory
             };
             // FileName is read only when the dialog reports a confirmed choice.
             if (fileDialog.Show(mainVM.Dialogs))
