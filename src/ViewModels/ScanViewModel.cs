@@ -1161,17 +1161,17 @@ namespace SoldaNex.ViewModels
         {
             if (CanCustomInsertBeforeRow)
             {
-                DataPointViewModel previousRow = CustomLimitPoints[SelectedRow];
-                DataPointViewModel vm = previousRow.Clone();
+                DataPointViewModel currentRow = CustomLimitPoints[SelectedRow];
+                DataPointViewModel vm = currentRow.Clone();
                 // Needs a row above the selection, which CanCustomInsertBeforeRow guarantees by
                 // requiring SelectedRow > 0.
-                DataPointViewModel previousBeforeRow = CustomLimitPoints[SelectedRow - 1];
+                DataPointViewModel previousRow = CustomLimitPoints[SelectedRow - 1];
                 // The clone starts from the selected row but is placed halfway between its
                 // neighbours, so its frequency must be editable. For example rows at 100 and 200
                 // with levels 40 and 50 give a new point at 150, 45.
                 vm.FrequencyIsFixed = false;
-                vm.FrequencyValue = (previousBeforeRow.FrequencyValue + previousRow.FrequencyValue) / 2;
-                vm.LevelValue = (previousBeforeRow.LevelValue + previousRow.LevelValue) / 2;
+                vm.FrequencyValue = (previousRow.FrequencyValue + currentRow.FrequencyValue) / 2;
+                vm.LevelValue = (previousRow.LevelValue + currentRow.LevelValue) / 2;
 
                 // Inserting at SelectedRow puts the new point before the selected one, keeping
                 // frequency order without a sort.
@@ -1186,14 +1186,14 @@ namespace SoldaNex.ViewModels
         {
             if (CanCustomInsertAfterRow)
             {
-                DataPointViewModel previousRow = CustomLimitPoints[SelectedRow];
-                DataPointViewModel vm = previousRow.Clone();
+                DataPointViewModel currentRow = CustomLimitPoints[SelectedRow];
+                DataPointViewModel vm = currentRow.Clone();
                 // Needs a row below the selection, which CanCustomInsertAfterRow guarantees by
                 // requiring SelectedRow < Count - 1.
                 DataPointViewModel nextRow = CustomLimitPoints[SelectedRow + 1];
                 vm.FrequencyIsFixed = false;
-                vm.FrequencyValue = (nextRow.FrequencyValue + previousRow.FrequencyValue) / 2;
-                vm.LevelValue = (nextRow.LevelValue + previousRow.LevelValue) / 2;
+                vm.FrequencyValue = (nextRow.FrequencyValue + currentRow.FrequencyValue) / 2;
+                vm.LevelValue = (nextRow.LevelValue + currentRow.LevelValue) / 2;
 
                 // Inserting at SelectedRow + 1 places the midpoint between the selected row and
                 // the next, so order holds without a sort.
