@@ -854,7 +854,7 @@ namespace SoldaNex.ViewModels
         PlotModel BuildPlotModel(bool print)
         {
             var screenFields = (scanSeries, customLimitSeries, oxyPlotXAxis, oxyPlotYAxis);
-            var markerColor = OxyColor.FromRgb(255, 0, 0);
+            var scanColor = OxyColor.FromRgb(255, 0, 0);
             var backgroundColor = OxyColor.FromRgb(37, 37, 37);
             var smoothColor = OxyColor.FromRgb(255, 255, 0);
             var strokeColor = OxyColor.FromRgb(255, 255, 255);
@@ -910,12 +910,12 @@ namespace SoldaNex.ViewModels
             scanSeries = new LineSeries()
             {
                 Title = "Scan",
-                Color = markerColor,
+                Color = scanColor,
                 CanTrackerInterpolatePoints = false,
                 LineStyle = LineStyle.Solid,
                 Background = backgroundColorTemp,
                 MarkerType = MarkerType.None,
-                MarkerStroke = markerColor,
+                MarkerStroke = scanColor,
                 TrackerFormatString = "{0}\r\n{1}: {2:#.###}\r\n{3}: {4:#.#}",
                 ItemsSource = Points
             };

@@ -891,7 +891,7 @@ namespace SoldaNex.ViewModels
             var screenFields = (traceSeries, customLimitSeries, oxyPlotXAxis, oxyPlotYAxis);
 
             // generically, the lines and plot and axes etc
-            OxyColor axesColor = OxyColor.FromRgb(255, 0, 0);
+            OxyColor traceColor = OxyColor.FromRgb(255, 0, 0);
             OxyColor white = OxyColor.FromRgb(255, 255, 255);
             OxyColor black = OxyColor.FromRgb(37, 37, 37);
             OxyColor yellow = OxyColor.FromRgb(255, 255, 0);
@@ -943,12 +943,12 @@ namespace SoldaNex.ViewModels
             traceSeries = new LineSeries
             {
                 Title = "Trace",
-                Color = axesColor,
+                Color = traceColor,
                 CanTrackerInterpolatePoints = false,
                 LineStyle = LineStyle.Solid,
                 Background = backColour,
                 MarkerType = MarkerType.None,
-                MarkerStroke = axesColor,
+                MarkerStroke = traceColor,
                 TrackerFormatString = "{0}\r\n{1}: {2:#.###}\r\n{3}: {4:#.#}",
                 ItemsSource = Points
             };
