@@ -843,15 +843,15 @@ namespace SoldaNex.ViewModels
         {
             bool result = true;
             path = path + Resources.CustomLimit + ">";
-            int number2 = 1;
+            int pointNumber = 1;
             // CustomLimitPoints is null until a custom limit has been built, which makes this loop
             // throw; GetIsValid() swallows that exception in its empty catch.
             foreach (var dataPoint in CustomLimitPoints)
             {
                 // Points are numbered from 1 in the error path, so the third grid row is reported
                 // as index 3.
-                result &= dataPoint.GetIsValid(ref ErrorMessages, path + $"{Resources.Index}({number2})>");
-                number2++;
+                result &= dataPoint.GetIsValid(ref ErrorMessages, path + $"{Resources.Index}({pointNumber})>");
+                pointNumber++;
             }
             return result;
         }
