@@ -318,8 +318,8 @@ namespace SoldaNex.ViewModels
             }
 
             //calculate X and Y position to send
-            int scaledX = (int)((((BitmapSource)Image).PixelWidth / ActualWidth) * MouseX);
-            int scaledY = (int)((((BitmapSource)Image).PixelHeight / ActualHeight) * MouseY);
+            int scaledX = (int)((Image.PixelWidth / ActualWidth) * MouseX);
+            int scaledY = (int)((Image.PixelHeight / ActualHeight) * MouseY);
 
             LiveImage.SendMouseUp(scaledX, scaledY);
         }
@@ -337,8 +337,8 @@ namespace SoldaNex.ViewModels
             }
 
             //calculate X and Y position to send
-            int scaledX = (int)((((BitmapSource)Image).PixelWidth / ActualWidth) * MouseX);
-            int scaledY = (int)((((BitmapSource)Image).PixelHeight / ActualHeight) * MouseY);
+            int scaledX = (int)((Image.PixelWidth / ActualWidth) * MouseX);
+            int scaledY = (int)((Image.PixelHeight / ActualHeight) * MouseY);
 
             LiveImage.SendMouseDown(scaledX, scaledY);
         }
