@@ -334,8 +334,7 @@ namespace SoldaNex.ViewModels
                 Filter = SaveFileFilterPattern,
                 CheckFileExists = true
             };
-            bool result = saveFileDialog.Show(Dialogs);
-            if (result)
+            if (saveFileDialog.Show(Dialogs))
             {
                 // SaveAs's result is ignored here; SaveAs has already shown any failure.
                 SaveAs(saveFileDialog.FileName);

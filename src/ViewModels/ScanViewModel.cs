@@ -576,8 +576,7 @@ namespace SoldaNex.ViewModels
         {
             get
             {
-                LimitPatternLimits lpl = new LimitPatternLimits();
-                return lpl.MinPoints;
+                return new LimitPatternLimits().MinPoints;
             }
         }
 
@@ -585,8 +584,7 @@ namespace SoldaNex.ViewModels
         {
             get
             {
-                LimitPatternLimits lpl = new LimitPatternLimits();
-                return lpl.MaxPoints;
+                return new LimitPatternLimits().MaxPoints;
             }
         }
 
