@@ -1131,8 +1131,8 @@ namespace SoldaNex.ViewModels
         public void TraceAsCustomLimit()
         {
             CanShowCustomLimit = true;
-            // CanShowCustomLimit is set before the limit is built because the CustomLimit setter
-            // and BuildPlotModel use it to decide whether the series gets bound; ShowCustomLimit
+            // CanShowCustomLimit is set before the limit is built because BuildPlotModel uses it
+            // to decide whether the series gets bound; ShowCustomLimit
             // comes last so the series only appears once its points exist.
             CustomLimit = BuildLimitFromTrace(Trace, false, Trace.Header.DisplayUnit,
                 Trace.Header, LimitFilePoints);
