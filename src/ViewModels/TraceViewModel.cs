@@ -843,15 +843,15 @@ namespace SoldaNex.ViewModels
         {
             bool result = true;
             path = path + Resources.CustomLimit + ">";
-            int number2 = 1;
+            int pointNumber = 1;
             // CustomLimitPoints is null until a custom limit has been built, which makes this loop
             // throw; GetIsValid() swallows that exception in its empty catch.
             foreach (var dataPoint in CustomLimitPoints)
             {
                 // Points are numbered from 1 in the error path, so the third grid row is reported
                 // as index 3.
-                result &= dataPoint.GetIsValid(ref ErrorMessages, path + $"{Resources.Index}({number2})>");
-                number2++;
+                result &= dataPoint.GetIsValid(ref ErrorMessages, path + $"{Resources.Index}({pointNumber})>");
+                pointNumber++;
             }
             return result;
         }
@@ -891,7 +891,7 @@ namespace SoldaNex.ViewModels
             var screenFields = (traceSeries, customLimitSeries, oxyPlotXAxis, oxyPlotYAxis);
 
             // generically, the lines and plot and axes etc
-            OxyColor axesColor = OxyColor.FromRgb(255, 0, 0);
+            OxyColor traceColor = OxyColor.FromRgb(255, 0, 0);
             OxyColor white = OxyColor.FromRgb(255, 255, 255);
             OxyColor black = OxyColor.FromRgb(37, 37, 37);
             OxyColor yellow = OxyColor.FromRgb(255, 255, 0);
@@ -943,12 +943,12 @@ namespace SoldaNex.ViewModels
             traceSeries = new LineSeries
             {
                 Title = "Trace",
-                Color = axesColor,
+                Color = traceColor,
                 CanTrackerInterpolatePoints = false,
                 LineStyle = LineStyle.Solid,
                 Background = backColour,
                 MarkerType = MarkerType.None,
-                MarkerStroke = axesColor,
+                MarkerStroke = traceColor,
                 TrackerFormatString = "{0}\r\n{1}: {2:#.###}\r\n{3}: {4:#.#}",
                 ItemsSource = Points
             };
@@ -1131,8 +1131,8 @@ namespace SoldaNex.ViewModels
         public void TraceAsCustomLimit()
         {
             CanShowCustomLimit = true;
-            // CanShowCustomLimit is set before the limit is built because the CustomLimit setter
-            // and BuildPlotModel use it to decide whether the series gets bound; ShowCustomLimit
+            // CanShowCustomLimit is set before the limit is built because BuildPlotModel uses it
+            // to decide whether the series gets bound; ShowCustomLimit
             // comes last so the series only appears once its points exist.
             CustomLimit = BuildLimitFromTrace(Trace, false, Trace.Header.DisplayUnit,
                 Trace.Header, LimitFilePoints);
