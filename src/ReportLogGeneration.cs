@@ -33,7 +33,7 @@ static class ReportLogGeneration
 	/// is written even when empty.
 	/// </summary>
 	public static void WriteData(ObservableCollection<IDialogViewModel>? dialogs, DateTime currentTime, string? extraData = null, string?
-		exception = null, string? innerExpection = null, string? stack = null)
+		exception = null, string? innerException = null, string? stack = null)
 	{
 		// Seconds-level timestamp with underscores keeps the name valid on Windows; two reports in
 		// the same second overwrite each other because of FileMode.Create.
@@ -67,10 +67,10 @@ static class ReportLogGeneration
 			outputText.AppendLine(string.Empty);
 		}
 
-		if (innerExpection is not null && innerExpection.Length > 0)
+		if (innerException is not null && innerException.Length > 0)
 		{
 			outputText.AppendLine($"--Inner Exception Data Start--");
-			outputText.AppendLine(innerExpection);
+			outputText.AppendLine(innerException);
 			outputText.AppendLine($"--Inner Exception Data End--");
 			outputText.AppendLine(string.Empty);
 		}
