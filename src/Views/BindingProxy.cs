@@ -26,7 +26,7 @@ public class BindingProxy : Freezable
 
 	public object Data
 	{
-		get { return (object)GetValue(DataProperty); }
+		get { return GetValue(DataProperty); }
 		set { SetValue(DataProperty, value); }
 	}
 
