@@ -25,9 +25,9 @@ namespace SoldaNex.Views
         private void TextBox_Loaded(object sender, RoutedEventArgs e)
         {
             var viewModel = this.DataContext as ScanViewModel;
-            var be = ((TextBox)sender).GetBindingExpression(TextBox.TextProperty).ParentBinding;
+            var binding = ((TextBox)sender).GetBindingExpression(TextBox.TextProperty).ParentBinding;
 
-            foreach (var rule in be.ValidationRules)
+            foreach (var rule in binding.ValidationRules)
             {
                 viewModel.Rules.Add(rule);
             }
