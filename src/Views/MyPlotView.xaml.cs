@@ -63,28 +63,28 @@ namespace SoldaNex.Views
             // - Also, the PlotController is used to bind commands to custom methods
 
             // Create and setup a PlotController
-            var c = new PlotController();
+            var controller = new PlotController();
 
             // Unbind all commands from this controller
-            c.UnbindAll();
+            controller.UnbindAll();
 
             // Left mouse button down -> pan
-            c.BindMouseDown(OxyMouseButton.Left, PlotCommands.PanAt);
+            controller.BindMouseDown(OxyMouseButton.Left, PlotCommands.PanAt);
 
             // Hover over points -> track points only
-            c.BindMouseEnter(PlotCommands.HoverPointsOnlyTrack);
+            controller.BindMouseEnter(PlotCommands.HoverPointsOnlyTrack);
 
             // Right mouse down -> nothing
-            c.UnbindMouseDown(OxyMouseButton.Right);
+            controller.UnbindMouseDown(OxyMouseButton.Right);
 
             // Mouse wheel -> zoom
-            c.BindMouseWheel(PlotCommands.ZoomWheel);
+            controller.BindMouseWheel(PlotCommands.ZoomWheel);
 
             // Multitouch -> pan and zoom
-            c.BindTouchDown(PlotCommands.PanZoomByTouch);
+            controller.BindTouchDown(PlotCommands.PanZoomByTouch);
 
             // Replace the standard controller
-            MyPlot.Controller = c;
+            MyPlot.Controller = controller;
 
             // Set Pan Command ... this is the default mode!
             OnSetPanCommand();
