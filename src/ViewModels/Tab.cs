@@ -140,7 +140,7 @@ namespace SoldaNex.ViewModels
         /// </summary>
         internal void DragMove(PlotModel plotModel, ILimits limits, OxyMouseEventArgs e)
         {
-            if (oxydragDataPoint is not null && oxydragDataPoint is not null)
+            if (oxydragDataPoint is not null)
             {
                 if (!oxyDragXFixed && (oxyDragMode == DragMode.Normal || oxyDragMode == DragMode.XOnly))
                 {
