@@ -1163,9 +1163,9 @@ namespace SoldaNex.Properties {
             }
         }
         
-        public static string MainMenuToolsFileUpgrade2703To2703 {
+        public static string MainMenuToolsFileUpgrade2702To2703 {
             get {
-                return ResourceManager.GetString("MainMenuToolsFileUpgrade2703To2703", resourceCulture);
+                return ResourceManager.GetString("MainMenuToolsFileUpgrade2702To2703", resourceCulture);
             }
         }
         
